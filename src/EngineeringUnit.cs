@@ -558,7 +558,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
         try
         {
           if (_unit != null)
-            _unit.NiceValues(dLowLimit, dHighLimit, nDesiredSplit, ref pnActualSplit, ref psaValues);
+            _unit.NiceValues(dLowLimit, dHighLimit, nDesiredSplit, out pnActualSplit, ref psaValues);
         }
         catch (Exception)
         {
