@@ -11,7 +11,7 @@ dotnet build tests -nologo -v q -clp:ErrorsOnly
 out=tests/bin/Debug/net48
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 set +e
-xvfb-run -a mono "$runner" "$out/Lornevia.CommonAndInterfaces.Utility.Tests.dll" -noappdomain 2>&1 | tee /tmp/xunit-$$.log
+xvfb-run -a mono "$runner" "$out/Lornevia.CommonAndInterfaces.Utility.Tests.dll" 2>&1 | tee /tmp/xunit-$$.log
 set -e
 totals=$(grep -E "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" /tmp/xunit-$$.log | tail -1)
 rm -f /tmp/xunit-$$.log

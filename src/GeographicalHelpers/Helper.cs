@@ -312,9 +312,10 @@ namespace Lornevia.CommonAndInterfaces.Utility.GeographicalHelpers
                 var componentInfo = component as IComponentInfo;
                 if (componentInfo != null)
                 {
-                    // The cast is needed because OpenKey's declared return type is not ParamStg;
-                    // the other methods use the result without the cast.
-                    keyContext = (ParamStg) stateStorage.OpenKey(componentInfo.Name);
+                    // OpenKey returns the raw sub-storage, so it is wrapped in a ParamStg; a key
+                    // that cannot be opened gives null.
+                    var subStorage = stateStorage.OpenKey(componentInfo.Name);
+                    keyContext = subStorage == null ? null : new ParamStg(subStorage);
                 }
             }
 
