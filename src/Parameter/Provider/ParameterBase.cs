@@ -120,8 +120,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 attributes = new SortedList();
             }
 
-            // Keys are case-sensitive ordinal strings in SortedList's default comparer, so
-            // "status" here is separate from "Status" set in doInit.
+            // Keys are case-sensitive strings in SortedList's default comparer.
             if (attributes.Contains(Name))
             {
                 attributes[Name] = o;
@@ -224,8 +223,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         public void NotifyStatusChanged(int status)
         {
 
-            // The lowercase "status" key is a separate attribute from "Status" added in doInit.
-            UpdateAttribute("status", status);
+            // Updates the "Status" attribute that doInit published.
+            UpdateAttribute("Status", status);
 
         }
 

@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using Lornevia.CommonAndInterfaces.Interop.Parameter2;
+using Lornevia.CommonAndInterfaces.ManagedInterfaces;
+using Lornevia.CommonAndInterfaces.Utility.Parameter.Provider;
+using Lornevia.CommonAndInterfaces.Utility.Parameter.User;
+using Lornevia.Host.Stubs;
+using Xunit;
+
+namespace Lornevia.CommonAndInterfaces.Utility.Tests
+{
+  public class ParameterTests
+  {
+    private static T Proxy<T>(ParameterServer server, string path) where T : ParameterProxy, new()
+    {
+      var proxy = new T { Server = server, DataSource = "Sonar", Path = path };
+      proxy.Subscribe();
+      return proxy;
+    }
+
+    [Fact]
+    public void ProviderServedThroughTheServerReachesAProxyAndBack()
+    {
+      var server = new ParameterServer("Sonar");
+      var range = new IntParameter();
+      range.Initialize("Range", "Range in metres", 100, 10, 1000, 200);
+      server.Add("Range", range);
+
+      var proxy = Proxy<IntParameterProxy>(server, "Range");
+      var events = new List<ParameterProxy.ValueChangeEventArgs>();
+      proxy.ValueChangeEvent += (s, e) => events.Add(e);
+      Assert.True(proxy.IsValid());
+      Assert.Equal(100, proxy.GetValue());
+
+      range.Set(300);
+      Assert.Equal(300, proxy.GetValue());
+      Assert.Equal(1000, events[0].Attributes["Maximum"].Value);
+      Assert.Equal("Range in metres", events[0].Attributes["Description"].Value);
+
+      proxy.SetValue(400);
+      Assert.True(proxy.HasChanged());
+      Assert.Equal(300, range.Value);
+      proxy.AcceptChanges();
+      Assert.Equal(400, range.Value);
+      proxy.SetValue(5000);
+      proxy.AcceptChanges();
+      Assert.Equal(400, range.Value);
+
+      proxy.SetByTime(500, 77UL);
+      Assert.Equal(77UL, range.TimeStamp);
+
+      proxy.Unsubscribe();
+      Assert.False(proxy.IsValid());
+      range.Set(600);
+      Assert.Equal(500, proxy.GetValue());
+      proxy.PollValue();
+      Assert.Equal(600, proxy.GetValue());
+
+      var missing = Proxy<IntParameterProxy>(server, "NoSuchParameter");
+      Assert.False(missing.IsValid());
+      proxy.Terminate();
+    }
+
+    [Fact]
+    public void ProxySubscribesThroughAPublisher()
+    {
+      var server = new ParameterServer("Sonar");
+      var gain = new DoubleParameter();
+      gain.Initialize("Gain", "", 1.5);
+      server.Add("Gain", gain);
+      var proxy = new DoubleParameterProxy { Publisher = server, Path = "Gain" };
+      proxy.Subscribe();
+      Assert.Equal(1.5, proxy.GetValue());
+      gain.Set(2.5);
+      Assert.Equal(2.5, proxy.GetValue());
+      proxy.Unsubscribe();
+      gain.Set(3.5);
+      Assert.Equal(2.5, proxy.GetValue());
+    }
+
+    [Fact]
+    public void EachTypedProxyReceivesAndWritesItsProvidersValue()
+    {
+      var server = new ParameterServer("Sonar");
+      var on = new BoolParameter(); on.Initialize("On", "", true); server.Add("On", on);
+      var big = new LongLongParameter(); big.Initialize("Big", "", 1UL << 40); server.Add("Big", big);
+      var f = new FloatParameter(); f.Initialize("F", "", 0.5f); server.Add("F", f);
+      var s = new StringParameter(); s.Initialize("S", "", "a"); server.Add("S", s);
+      var ints = new IntArrayParameter(); ints.Initialize("Ints", "", new[] { 1, 2 }); server.Add("Ints", ints);
+      var floats = new FloatArrayParameter(); floats.Initialize("Floats", "", new[] { 1f }); server.Add("Floats", floats);
+      var doubles = new DoubleArrayParameter(); doubles.Initialize("Doubles", "", new[] { 1.0 }); server.Add("Doubles", doubles);
+
+      var onProxy = Proxy<BoolParameterProxy>(server, "On");
+      var bigProxy = Proxy<LongLongParameterProxy>(server, "Big");
+      var fProxy = Proxy<FloatParameterProxy>(server, "F");
+      var sProxy = Proxy<StringParameterProxy>(server, "S");
+      var intsProxy = Proxy<IntArrayParameterProxy>(server, "Ints");
+      var floatsProxy = Proxy<FloatArrayParameterProxy>(server, "Floats");
+      var doublesProxy = Proxy<DoubleArrayParameterProxy>(server, "Doubles");
+      Assert.True(onProxy.GetValue());
+      Assert.Equal(1UL << 40, bigProxy.GetValue());
+      Assert.Equal(0.5f, fProxy.GetValue());
+      Assert.Equal("a", sProxy.GetValue());
+      Assert.Equal(new[] { 1, 2 }, intsProxy.GetValue());
+      Assert.Equal(new[] { 1f }, floatsProxy.GetValue());
+      Assert.Equal(new[] { 1.0 }, doublesProxy.GetValue());
+
+      onProxy.SetValue(false); onProxy.AcceptChanges();
+      bigProxy.SetValue(5UL); bigProxy.AcceptChanges();
+      fProxy.SetValue(1.5f); fProxy.AcceptChanges();
+      sProxy.SetValue("b"); sProxy.AcceptChanges();
+      intsProxy.SetValue(new[] { 3, 4 }); intsProxy.AcceptChanges();
+      floatsProxy.SetValue(new[] { 2f }); floatsProxy.AcceptChanges();
+      doublesProxy.SetValue(new[] { 2.0 }); doublesProxy.AcceptChanges();
+      Assert.False(on.Value);
+      Assert.Equal(5UL, big.Value);
+      Assert.Equal(1.5f, f.Value);
+      Assert.Equal("b", s.Value);
+      Assert.Equal(new[] { 3, 4 }, (int[])ints.GetValue());
+      Assert.Equal(new[] { 2f }, (float[])floats.GetValue());
+      Assert.Equal(new[] { 2.0 }, (double[])doubles.GetValue());
+
+      var level = new IntParameter(); level.Initialize("Level", "", 5); server.Add("Level", level);
+      var objectProxy = Proxy<ObjectParameterProxy>(server, "Level");
+      objectProxy.AcceptChanges();
+      Assert.Equal(0, level.Value);
+    }
+
+    [Fact]
+    public void ProviderRangesLocksErrorCodesAndStatus()
+    {
+      var p = new IntParameter();
+      p.Initialize("Range", "", 100, 10, 1000, 200);
+      var changes = new List<int>();
+      p.ParameterValueChanged += (sender, e) => changes.Add(e.Value);
+      Assert.Throws<ArgumentOutOfRangeException>(() => p.Set(2000));
+      Assert.Throws<ArgumentOutOfRangeException>(() => p.Update(5));
+
+      int result;
+      string info;
+      p.SetValue_r(2000, 0, out result, out info);
+      Assert.Equal((int)ParameterServiceError.VALUE_OUT_OF_RANGE, result);
+      p.SetValue_r("abc", 0, out result, out info);
+      Assert.Equal((int)ParameterServiceError.ERROR, result);
+      p.SetValue_r("50", 0, out result, out info);
+      Assert.Equal(0, result);
+      p.Update(50);
+      Assert.Equal(new[] { 50, 50 }, changes);
+      p.TimedUpdate(60, 9UL);
+      Assert.Equal(9UL, p.TimeStamp);
+
+      p.Lock();
+      p.SetValue_r(70, 0, out result, out info);
+      Assert.Equal((int)ParameterServiceError.PARAMETER_LOCKED, result);
+      p.SetValue(70, 0);
+      Assert.Equal(60, p.Value);
+      p.Unlock();
+
+      object status;
+      p.NotifyStatusChanged(3);
+      p.GetAttribute("Status", out status);
+      Assert.Equal(3, status);
+      Assert.Throws<System.Runtime.InteropServices.COMException>(() => p.GetAttribute("status", out status));
+
+      XmlStructuredStorage stg = XmlStructuredStorage.CreateEmpty();
+      p.Serialize(stg);
+      Assert.Equal("60", stg.GetStrValue("value", null));
+      stg.EnterKey("attributes");
+      Assert.Equal(1000, stg.GetLongValue("Maximum", 0));
+    }
+
+    [Fact]
+    public void ListQueueAndArrayKindsTellSubscribers()
+    {
+      var server = new ParameterServer("Sonar");
+      var list = new IntListParameter("List", "", new[] { 1 });
+      var queue = new IntQueueParameter("Queue", "", new int[0]);
+      var array = new StringArrayParameter();
+      array.Initialize("Names", "", new[] { "a", "b" });
+      server.Add("List", list);
+      server.Add("Queue", queue);
+      server.Add("Names", array);
+      var listProxy = Proxy<ObjectParameterProxy>(server, "List");
+      var seen = new List<object>();
+      listProxy.ValueChangeEvent += (s, e) => seen.Add(e.parameterValue);
+
+      list.Add(2);
+      list.RemoveAt(0);
+      Assert.Equal(new[] { 2 }, (int[])seen[seen.Count - 1]);
+      Assert.Equal(2, list[0]);
+
+      queue.Enqueue(5);
+      queue.Enqueue(6);
+      Assert.Equal(5, queue.Dequeue());
+      Assert.Equal(1, queue.Count);
+
+      array[1] = "c";
+      Assert.Equal(new[] { "a", "c" }, (string[])array.GetValue());
+      object count;
+      array.GetAttribute("ElementCount", out count);
+      Assert.Equal(2, count);
+    }
+
+    [Fact]
+    public void WpfStringParameterTranslatesItsValueList()
+    {
+      var server = new ParameterServer("Sonar");
+      var languages = new LanguageManager();
+      languages.Add("no", "Mode", "low", "lav");
+      languages.Add("no", "Mode", "high", "høy");
+      languages.Language = "no";
+      server.Add<ILanguageManager>(languages);
+      var mode = new StringParameter();
+      mode.Initialize("Mode", "Ping mode", "low");
+      mode.AddAttribute("Namespace", "Mode");
+      mode.AddAttribute("ValueList", "low;high");
+      mode.AddAttribute("Default", "low");
+      server.Add("Mode", mode);
+
+      var wpf = new WpfStringParameter { Server = server, DataSource = "Sonar", Path = "Mode", AutoApply = true };
+      wpf.Subscribe();
+      Assert.Equal("Mode", wpf.Name);
+      Assert.Equal("Ping mode", wpf.Description);
+      Assert.Equal("low", wpf.Default);
+      Assert.Equal(new[] { "lav", "høy" }, wpf.ValueList);
+      Assert.Equal("lav", wpf.Value);
+
+      wpf.Value = "høy";
+      Assert.Equal("high", mode.Value);
+
+      languages.Language = "en";
+      Assert.Equal(new[] { "low", "high" }, wpf.ValueList);
+      wpf.Terminate();
+    }
+      [Fact]
+    public void ParamProvReadsAndWritesThroughAProvider()
+    {
+      var server = new ParameterServer("Sonar");
+      var range = new IntParameter(); range.Initialize("Range", "", 250); server.Add("Range", range);
+      var name = new StringParameter(); name.Initialize("Name", "", "EK"); server.Add("Name", name);
+      var prov = new ParamProv(server);
+      Assert.True(prov.IsProviderOK());
+      Assert.Equal(250, prov.GetIntParameter("Range"));
+      Assert.Equal(250f, prov.GetFloatParameter("Range"));
+      Assert.Equal(250.0, prov.GetDoubleParameter("Range"));
+      Assert.Equal("EK", prov.GetStringParameter("Name"));
+      Assert.Equal(250, prov.GetParameter("Range"));
+      prov.SetParameter("Range", 300);
+      prov.SetStringParameter("Name", "ES");
+      Assert.Equal(300, range.Value);
+      Assert.Equal("ES", name.Value);
+      Assert.Null(prov.GetStringParameter("Range"));
+      Assert.Null(prov.GetParameter("Missing"));
+      Assert.Equal(0, prov.GetIntParameter("Missing"));
+      Assert.False(new ParamProv(new object()).IsProviderOK());
+    }
+}
+}
