@@ -79,7 +79,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
 
     private void panelStatus_OnProgressTimeTick(object sender, ProgressBarTimed.ProgressTimeArgs args)
     {
-      _labelTimeRemaining.Text = string.Format("{0} {1} {2}", Properties.Resources.TimeRemaining, _panelStatus.TimeRemaining, Properties.Resources.SecondsUnit);
+      _labelTimeRemaining.Text = string.Format("{0}{1}", Properties.Resources.TimeRemaining, _panelStatus.TimeRemaining);
       _labelStatus.Text = GetStatusText();
     }
 
