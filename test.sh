@@ -8,10 +8,11 @@ if ! dpkg -s mono-complete xvfb libgdiplus gcc >/dev/null 2>&1; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete xvfb libgdiplus gcc >/dev/null
 fi
 dotnet build tests -nologo -v q -clp:ErrorsOnly
+gcc -shared -fPIC -o tests/bin/Debug/net48/libkernel32.so stubs/native/kernel32.c
 out=tests/bin/Debug/net48
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 set +e
-xvfb-run -a mono "$runner" "$out/Lornevia.CommonAndInterfaces.Utility.Tests.dll" 2>&1 | tee /tmp/xunit-$$.log
+xvfb-run -a mono "$runner" "$out/Lornevia.CommonAndInterfaces.Utility.Tests.dll" -noshadow 2>&1 | tee /tmp/xunit-$$.log
 set -e
 totals=$(grep -E "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" /tmp/xunit-$$.log | tail -1)
 rm -f /tmp/xunit-$$.log
