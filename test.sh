@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Installs what is missing (Mono, Xvfb, libgdiplus), builds the library, the stand-ins and the tests, and runs the
+# Installs what is missing (Mono, Xvfb, libgdiplus), builds the library, the stand-ins, the tests and the example,
+# and runs the
 # tests under Mono inside a virtual X display. Ends with one line "N passed, N failed".
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -8,6 +9,7 @@ if ! dpkg -s mono-complete xvfb libgdiplus gcc >/dev/null 2>&1; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete xvfb libgdiplus gcc >/dev/null
 fi
 dotnet build tests -nologo -v q -clp:ErrorsOnly
+dotnet build examples/SonarSettings -nologo -v q -clp:ErrorsOnly
 gcc -shared -fPIC -o tests/bin/Debug/net48/libkernel32.so stubs/native/kernel32.c
 out=tests/bin/Debug/net48
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
