@@ -1,7 +1,6 @@
 #!/usr/bin/env bash
 # Installs what is missing (Mono, Xvfb, libgdiplus), builds the library, the stand-ins, the tests and the example,
-# and runs the
-# tests under Mono inside a virtual X display. Ends with one line "N passed, N failed".
+# and runs the tests under Mono inside a virtual X display. Ends with one line "N passed, N failed".
 set -euo pipefail
 cd "$(dirname "$0")"
 if ! dpkg -s mono-complete xvfb libgdiplus gcc >/dev/null 2>&1; then
