@@ -11,7 +11,8 @@ dotnet build tests -nologo -v q -clp:ErrorsOnly
 dotnet build examples/SonarSettings -nologo -v q -clp:ErrorsOnly
 gcc -shared -fPIC -o tests/bin/Debug/net48/libkernel32.so stubs/native/kernel32.c
 out=tests/bin/Debug/net48
-runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+packages=$(dotnet nuget locals global-packages -l | sed "s/^global-packages: //")
+runner="${packages%/}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 set +e
 xvfb-run -a mono "$runner" "$out/Lornevia.CommonAndInterfaces.Utility.Tests.dll" -noshadow 2>&1 | tee /tmp/xunit-$$.log
 set -e
