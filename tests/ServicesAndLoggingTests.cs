@@ -202,9 +202,10 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
     [Fact]
     public void MsgLogTargetForwardsNLogEvents()
     {
+      // Registered by type: scanning the whole library would make Mono fail on its WPF types afterwards.
+      ConfigurationItemFactory.Default.Targets.RegisterDefinition("MsgLog", typeof(MsgLogTarget));
       LogManager.Configuration = XmlLoggingConfiguration.CreateFromXmlString(
-        "<nlog><extensions><add assembly='Lornevia.CommonAndInterfaces.Utility'/></extensions>"
-        + "<targets><target name='msg' type='MsgLog' layout='${message}'/></targets>"
+        "<nlog><targets><target name='msg' type='MsgLog' layout='${message}'/></targets>"
         + "<rules><logger name='*' minlevel='Trace' writeTo='msg'/></rules></nlog>");
       Logger log = LogManager.GetLogger("test");
       List<string> lines = Traced(() =>
