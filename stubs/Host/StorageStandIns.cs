@@ -62,7 +62,7 @@ namespace Lornevia.RegistryParamStg
 
     private RegistryKey Open()
     {
-      return path.Length == 0 ? Registry.CurrentUser : Registry.CurrentUser.CreateSubKey(path);
+      return Registry.CurrentUser.CreateSubKey(path);
     }
 
     private string Child(string name)
