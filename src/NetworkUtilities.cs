@@ -61,9 +61,9 @@ namespace Lornevia.CommonAndInterfaces.Utility
                 where (bool)managementObject["ipEnabled"]
                 select (string[])managementObject["IPAddress"]);
 
-            // IPAddress is null on adapters with no address, so the length check throws on them;
+            // IPAddress is null on adapters with no address, so they are passed over;
             // FirstOrDefault gives null when no adapter matches.
-            var result = ipByMac.FirstOrDefault(ipaddresses => ipaddresses.Length > 0);
+            var result = ipByMac.FirstOrDefault(ipaddresses => ipaddresses != null && ipaddresses.Length > 0);
 
             return result;
 

@@ -155,9 +155,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
                 if (retVal != null)
                     return (T)retVal;
             }
-            // The fallback cast throws InvalidCastException if the object is not a T; a null obj
-            // gives default(T) for reference types.
-            return (T)obj;
+            // The object itself when it is a T, else default(T).
+            return obj is T ? (T)obj : default(T);
         }
 
         #endregion

@@ -1124,7 +1124,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
             return false;
          }
 
-         XmlNode existingNode = currentNode.SelectSingleNode(name);
+         XmlNode existingNode = currentNode.SelectSingleNode(Normal2EscapeChars(name));
 
          if (existingNode != null)
          {
@@ -1475,8 +1475,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          string origStrKey = strKey;
          strKey = Normal2EscapeChars(strKey);
 
-         // check for a key cache hit, using the original key string
-         if (currentChildEnumNode != null && currentChildEnumNode.Name == strKey)
+         // check for a key cache hit among the current node's children, using the original key string
+         if (currentChildEnumNode != null && currentChildEnumNode.ParentNode == currentNode && currentChildEnumNode.Name == strKey)
          {
             currentNode = currentChildEnumNode;
 
@@ -1514,16 +1514,13 @@ namespace Lornevia.CommonAndInterfaces.Utility
             return ResultOK;
          }
 
-         if (origStrKey.Contains(' '))
+         // we have either a substorage name containing an escaped char, or we have a legacy/atomic substorage name
+         // kick in the legacy trial
+         XmlNode keyByName = GetKeyByName(origStrKey);
+         if (keyByName != null)
          {
-            // we have either a substorage name containing an escaped char, or we have a legacy/atomic substorage name
-            // kick in the legacy trial
-            XmlNode keyByName = GetKeyByName(origStrKey);
-            if (keyByName != null)
-            {
-               currentNode = keyByName;
-               return ResultOK;
-            }
+            currentNode = keyByName;
+            return ResultOK;
          }
 
          // when no such key exists, assume that a new one should be created
@@ -1575,8 +1572,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          string origStrKey = strKey;
          strKey = Normal2EscapeChars(strKey);
 
-         // check for a key cache hit, using the original key string
-         if (currentChildEnumNode != null && currentChildEnumNode.Name == strKey)
+         // check for a key cache hit among the current node's children, using the original key string
+         if (currentChildEnumNode != null && currentChildEnumNode.ParentNode == currentNode && currentChildEnumNode.Name == strKey)
          {
             XmlStructuredStorage xmlStg = new XmlStructuredStorage(currentChildEnumNode, this);
             ppIUnkStructuredParameterStorage = xmlStg;
@@ -1591,7 +1588,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
             return ResultOK;
          }
 
-         else if (origStrKey.Contains(' '))
+         else
          {
             // we have either a substorage name containing an escaped char, or we have a legacy/atomic substorage name
             // kick in the legacy trial
@@ -1707,7 +1704,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
                XmlCDataSection cData = currentCDataEnumNode.FirstChild as XmlCDataSection;
                if (cData != null)
                {
-                  pbstrValueName = currentCDataEnumNode.Name;
+                  pbstrValueName = Escape2NormalChars(currentCDataEnumNode.Name);
                   currentCDataEnumNode = currentCDataEnumNode.NextSibling;
 
                   return ResultOK;
@@ -2022,6 +2019,10 @@ namespace Lornevia.CommonAndInterfaces.Utility
            {
               return ResultError;
            }
+        }
+        else
+        {
+           return ResultError;
         }
 
         return ResultOK;

@@ -25,6 +25,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       stg.SetCDataStrValue("Note", "<free text>");
       Assert.True(stg.GetBoolValue("On", false));
       Assert.Equal("<free text>", stg.GetCDataStrValue("Note", null));
+      Assert.Equal("dflt", stg.GetCDataStrValue("Missing", "dflt"));
       Assert.Equal(new[] { "Range", "On", "Note" }, stg.Values);
       Assert.Equal(@"Root\Sonar", stg.StoragePath);
 

@@ -109,6 +109,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       host.Local = null;
       Assert.Same(host, new ServiceLocator(host).LocateService(typeof(ILanguageManager)));
       Assert.Same(host, ServiceLocator.LocateService<TwoWayHost>(host));
+      Assert.Null(ServiceLocator.LocateService<ILanguageManager>(host));
       var server = new ParameterServer("Sonar");
       server.Add<ILanguageManager>(languages);
       Assert.Same(languages, ServiceLocator.LocateService<ILanguageManager>(server));
@@ -234,6 +235,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       Assert.Equal("E 11° 27.5494'", Helper.Longitude2Text(0.2, false));
       Assert.Equal("S 11° 27' 32.9612\"", Helper.Latitude2Text(-0.2));
       Assert.Equal("S 0° 0.0000'", Helper.Latitude2Text(0.0, false));
+      Assert.Equal("N 60° 0' 0.0000\"", Helper.Latitude2Text(Math.PI / 3));
       var languages = new LanguageManager();
       languages.Add("no", null, "PositionE", "Ø");
       languages.Add("no", null, "PositionN", "N");

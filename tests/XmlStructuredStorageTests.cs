@@ -20,6 +20,17 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       Assert.Equal(7, stg.GetLongValue("Missing", 7));
       stg.SetLongValue("Range", 500);
       Assert.Contains("Range=\"500\"", stg.Save());
+
+      XmlStructuredStorage legacy = XmlStructuredStorage.CreateFromString("<Root><A><Settings/></A><B/><Item name=\"alpha\" Range=\"5\"/></Root>");
+      legacy.EnterKey("alpha");
+      Assert.Equal(5, legacy.GetLongValue("Range", 0));
+      legacy.LeaveKey();
+      legacy.EnterKey("A");
+      legacy.GetFirstKey();
+      legacy.LeaveKey();
+      legacy.EnterKey("B");
+      legacy.EnterKey("Settings");
+      Assert.Equal(@"Root\B\Settings", legacy.StoragePath);
     }
 
     [Fact]
@@ -94,8 +105,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
 
       XmlStructuredStorage read = XmlStructuredStorage.CreateFromString(stg.Save());
       Assert.Equal(new[] { "Beam 1 (port)" }, read.Keys);
+      Assert.True(((IHierarchicalParameterStg)read).ContainsSubStg("Beam 1 (port)"));
       read.EnterKey("Beam 1 (port)");
       Assert.Equal("3", read.GetStrValue("Gain [dB]", null));
+      ((IStructuredParameterStorageXML)read).SetCDataStrValue("Start Script", "run");
+      Assert.Equal(new[] { "Gain [dB]", "Start Script" }, read.Values);
     }
 
     [Fact]

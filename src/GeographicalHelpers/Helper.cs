@@ -81,21 +81,22 @@ namespace Lornevia.CommonAndInterfaces.Utility.GeographicalHelpers
         public static string Longitude2Text(double radians, ILanguageManager languageManager, bool showSeconds)
         {
             // Converts once to degrees; the hemisphere letter uses the sign, while the degree,
-            // minute and second parts are taken from the absolute value.
+            // minute and second parts are taken from the absolute value, rounded once at the precision
+            // shown (1/10000 of a second, or of a minute) to seconds, so a carry reaches minutes and degrees.
             double degrees = ToDegrees(radians);
-            double absDegrees = Math.Abs(degrees);
+            double absSeconds = Math.Round(Math.Abs(degrees) * (showSeconds ? 36000000 : 600000)) * (showSeconds ? 1 : 60) / 10000;
 
             if (showSeconds)
             {
                 // Example: 0.2 rad is about 11.459156 degrees, which gives "E 11° 27' 32.9612""
                 // with seconds shown.
                 return String.Format("{0} {1}° {2}' {3:0.0000}\"",
-                    GetEastingLetter(degrees, languageManager), GetDegrees(absDegrees), GetMinutes(absDegrees), GetSeconds(absDegrees));
+                    GetEastingLetter(degrees, languageManager), GetDegrees(absSeconds), GetMinutes(absSeconds), GetSeconds(absSeconds));
             }
             // Without seconds, the remainder is folded into decimal minutes: 27 + 32.9612 / 60
             // gives "E 11° 27.5494'".
             return String.Format("{0} {1}° {2:0.0000}'",
-                GetEastingLetter(degrees, languageManager), GetDegrees(absDegrees), GetMinutes(absDegrees) + (GetSeconds(absDegrees) / 60.0));
+                GetEastingLetter(degrees, languageManager), GetDegrees(absSeconds), GetMinutes(absSeconds) + (GetSeconds(absSeconds) / 60.0));
         }
 
         /// <summary>
@@ -107,15 +108,15 @@ namespace Lornevia.CommonAndInterfaces.Utility.GeographicalHelpers
             // The same split as for longitude; a negative latitude only changes the letter, never
             // the numbers.
             double degrees = ToDegrees(radians);
-            double absDegrees = Math.Abs(degrees);
+            double absSeconds = Math.Round(Math.Abs(degrees) * (showSeconds ? 36000000 : 600000)) * (showSeconds ? 1 : 60) / 10000;
 
             if (showSeconds)
             {
                 return String.Format("{0} {1}° {2}' {3:0.0000}\"",
-                    GetNorthingLetter(degrees, languageManager), GetDegrees(absDegrees), GetMinutes(absDegrees), GetSeconds(absDegrees));
+                    GetNorthingLetter(degrees, languageManager), GetDegrees(absSeconds), GetMinutes(absSeconds), GetSeconds(absSeconds));
             }
             return String.Format("{0} {1}° {2:0.0000}'",
-                GetNorthingLetter(degrees, languageManager), GetDegrees(absDegrees), GetMinutes(absDegrees) + (GetSeconds(absDegrees) / 60));
+                GetNorthingLetter(degrees, languageManager), GetDegrees(absSeconds), GetMinutes(absSeconds) + (GetSeconds(absSeconds) / 60));
         }
 
         private static string GetNorthingLetter(double latitude, ILanguageManager languageManager)
@@ -143,29 +144,25 @@ namespace Lornevia.CommonAndInterfaces.Utility.GeographicalHelpers
 
         private static int GetDegrees(double value)
         {
-            // Truncates toward zero. Callers pass absolute values, so this is the same as rounding
+            // Truncates toward zero. Callers pass absolute seconds, so this is the same as rounding
             // down.
-            return (int)value;
+            return (int)(value / 3600);
         }
 
         private static int GetMinutes(double value)
         {
-            // The fractional degree is scaled to minutes and then truncated, so the result stays
+            // The seconds within the degree are scaled to minutes and then truncated, so the result stays
             // in the range 0 to 59.
-            double minutes = (value - ((int)value)) * 60.0;
+            double minutes = (value % 3600) / 60.0;
 
             return (int)minutes;
         }
 
         private static double GetSeconds(double value)
         {
-            // Recomputes the minutes from scratch, so this method does not depend on the result of
-            // GetMinutes.
-            double minutes = (value - ((int)value)) * 60;
-
-            // Only the fractional minute remains, so the seconds are below 60. The formats round
-            // them to four decimals, so a value just under 60 can print as "60.0000".
-            double seconds = (minutes - (int)minutes) * 60;
+            // Only the seconds within the minute remain, so the seconds are below 60, already rounded
+            // by the caller to the four decimals the formats show.
+            double seconds = value % 60;
             return seconds;
         }
 
