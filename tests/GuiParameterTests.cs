@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Windows.Forms;
 using Lornevia.CommonAndInterfaces.Utility.Parameter.Provider;
 using Lornevia.CommonAndInterfaces.Utility.Parameter.User;
@@ -13,7 +14,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       proxy.Server = server;
       proxy.DataSource = "Sonar";
       proxy.Path = path;
-      proxy.Subscribe();
+      // The first value arrives on the server's own thread, as the host's parameter server sends it.
+      var serverThread = new Thread(proxy.Subscribe);
+      serverThread.Start();
+      serverThread.Join();
+      Application.DoEvents();
       return proxy;
     }
 
@@ -54,6 +59,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
 
         range.Set(300);
         Assert.Equal(30.0M, rangeBox.Value);
+        tilt.UpdateAttribute("Maximum", 180f);
+        Assert.Equal(180M, tiltBox.Maximum);
 
         rangeBox.Value = 12.3M;
         countBox.Value = 9.9M;

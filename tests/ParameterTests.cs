@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using Lornevia.CommonAndInterfaces.Interop.Parameter2;
 using Lornevia.CommonAndInterfaces.ManagedInterfaces;
 using Lornevia.CommonAndInterfaces.Utility.Parameter.Provider;
@@ -61,6 +62,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       proxy.Terminate();
     }
 
+    private class SilentPublisher : IParameterPublisher3
+    {
+      public void SubscribeEx1(string path, IParameterSubscriber2 subscriber, ref int cookie, ref object additionalInfo) { cookie = 42; }
+      public void CloseSubscriptionEx(string path, int cookie) { }
+    }
+
     [Fact]
     public void ProxySubscribesThroughAPublisher()
     {
@@ -76,6 +83,13 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       proxy.Unsubscribe();
       gain.Set(3.5);
       Assert.Equal(2.5, proxy.GetValue());
+
+      // A failed subscription reported later, then a stray reply under its cookie: the proxy stays not valid.
+      var pending = new IntParameterProxy { Publisher = new SilentPublisher(), Path = "Range" };
+      pending.Subscribe();
+      pending.NotifyOperationFinished(42, -1, "No such parameter");
+      pending.NotifyValueChanged(42, 7, 0UL, null);
+      Assert.False(pending.IsValid());
     }
 
     [Fact]
@@ -123,7 +137,10 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       var level = new IntParameter(); level.Initialize("Level", "", 5); server.Add("Level", level);
       var objectProxy = Proxy<ObjectParameterProxy>(server, "Level");
       objectProxy.AcceptChanges();
-      Assert.Equal(0, level.Value);
+      Assert.Equal(5, level.Value);
+      objectProxy.SetValue(7);
+      objectProxy.AcceptChanges();
+      Assert.Equal(7, level.Value);
     }
 
     [Fact]
@@ -139,6 +156,14 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       int result;
       string info;
       p.SetValue_r(2000, 0, out result, out info);
+      Assert.Equal((int)ParameterServiceError.VALUE_OUT_OF_RANGE, result);
+      var gain = new DoubleParameter();
+      gain.Initialize("Gain", "", 1.0, 0.0, 100.0, 0.0);
+      gain.SetValue_r(500, 0, out result, out info);
+      Assert.Equal((int)ParameterServiceError.VALUE_OUT_OF_RANGE, result);
+      var pings = new LongLongParameter();
+      pings.Initialize("Pings", "", 1UL, 0UL, 100UL, 0UL);
+      pings.SetValue_r(500UL, 0, out result, out info);
       Assert.Equal((int)ParameterServiceError.VALUE_OUT_OF_RANGE, result);
       p.SetValue_r("abc", 0, out result, out info);
       Assert.Equal((int)ParameterServiceError.ERROR, result);
@@ -161,12 +186,17 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       p.GetAttribute("Status", out status);
       Assert.Equal(3, status);
       Assert.Throws<System.Runtime.InteropServices.COMException>(() => p.GetAttribute("status", out status));
+      new IntParameter("Depth", "", 3).GetAttribute("Type", out status);
+      Assert.Equal(VarEnum.VT_I4, status);
 
       XmlStructuredStorage stg = XmlStructuredStorage.CreateEmpty();
       p.Serialize(stg);
       Assert.Equal("60", stg.GetStrValue("value", null));
       stg.EnterKey("attributes");
       Assert.Equal(1000, stg.GetLongValue("Maximum", 0));
+      XmlStructuredStorage listStg = XmlStructuredStorage.CreateEmpty();
+      new IntListParameter("Beams", "", new[] { 1, 2, 3 }).Serialize(listStg);
+      Assert.Equal("1,2,3", listStg.GetStrValue("value", null));
     }
 
     [Fact]
@@ -185,14 +215,37 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       listProxy.ValueChangeEvent += (s, e) => seen.Add(e.parameterValue);
 
       list.Add(2);
+      object elements;
+      list.GetAttribute("ElementCount", out elements);
+      Assert.Equal(2, elements);
       list.RemoveAt(0);
       Assert.Equal(new[] { 2 }, (int[])seen[seen.Count - 1]);
       Assert.Equal(2, list[0]);
+      var listCopy = new IntListParameter("Copy", "", new int[0]);
+      listCopy.Set((object)list);
+      Assert.Equal(new[] { 2 }, (int[])listCopy.GetValue());
+      listCopy.ClientNotificationsEnabled = false;
+      listCopy.Set(new[] { 7, 8, 9 });
+      listCopy.GetAttribute("ElementCount", out elements);
+      Assert.Equal(3, elements);
 
       queue.Enqueue(5);
       queue.Enqueue(6);
       Assert.Equal(5, queue.Dequeue());
       Assert.Equal(1, queue.Count);
+      queue.GetAttribute("ElementCount", out elements);
+      Assert.Equal(1, elements);
+      var queueCopy = new IntQueueParameter("Copy", "", new int[0]);
+      queueCopy.Set((object)queue);
+      Assert.Equal(new[] { 6 }, (int[])queueCopy.GetValue());
+      var longList = new LongLongListParameter();
+      longList.Initialize("Longs", "", new[] { 1UL });
+      longList.GetAttribute("Type", out elements);
+      Assert.Equal(VarEnum.VT_ARRAY | VarEnum.VT_I8, elements);
+      var longQueue = new LongLongQueueParameter();
+      longQueue.Initialize("Longs", "", new[] { 1UL });
+      longQueue.GetAttribute("Type", out elements);
+      Assert.Equal(VarEnum.VT_ARRAY | VarEnum.VT_I8, elements);
 
       array[1] = "c";
       Assert.Equal(new[] { "a", "c" }, (string[])array.GetValue());

@@ -235,10 +235,14 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                     result = -8;
                     additionalInfo = i.Message;
                 }
+                catch (ArgumentOutOfRangeException o)
+                {
+                    // A converted value outside the range, e.g. an int 500 with MaxValue 100.
+                    result = -9;
+                    additionalInfo = o.Message;
+                }
                 catch (Exception e)
                 {
-                    // A converted value outside the range also ends up here as -1, not -9. For
-                    // example, an int 500 with MaxValue 100 gives -1.
                     result = -1;
                     additionalInfo = e.Message;
                 }

@@ -29,7 +29,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             parameterType = System.Runtime.InteropServices.VarEnum.VT_I4;
         }
 
-        public IntParameter(string name, string description, int initialValue)
+        public IntParameter(string name, string description, int initialValue) : this()
         {
             Initialize(name, description, initialValue);
         }

@@ -51,8 +51,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             // VT_ARRAY for int elements.
             parameterType = elementType | VarEnum.VT_ARRAY;
 
-            // ElementCount starts at 0 and is refreshed by HandleValueUpdate and Resize; Add,
-            // AddRange, RemoveAt and RemoveAll change the count without refreshing it.
+            // ElementCount starts at 0 and follows every change of the count.
             AddAttribute("ElementCount", 0);
         }
 
@@ -98,13 +97,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 
         public T[] Set(object val)
         {
-            // The exact-type comparison means a subclass instance of ListParameter<T> falls
-            // through to the logged branch rather than being copied.
+            // A ListParameter<T> of any subclass is copied.
             if (val.GetType() == typeof(T[]))
             {
                 Set((T[])val);
             }
-            else if (val.GetType() == typeof(ListParameter<T>))
+            else if (val is ListParameter<T>)
             {
                 Set(((ListParameter<T>)val).GetValue());
             }
@@ -141,6 +139,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         public void Add(T newValue)
         {
             parameterValue.Add(newValue);
+            UpdateAttribute("ElementCount", parameterValue.Count);
             NotifyClients();
         }
 
@@ -151,6 +150,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         public void AddRange(T[] newValues)
         {
             parameterValue.AddRange(newValues);
+            UpdateAttribute("ElementCount", parameterValue.Count);
             NotifyClients();
         }
 
@@ -161,12 +161,14 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         public void RemoveAt(int index)
         {
             parameterValue.RemoveAt(index);
+            UpdateAttribute("ElementCount", parameterValue.Count);
             NotifyClients();
         }
 
         public void RemoveAll()
         {
             parameterValue.Clear();
+            UpdateAttribute("ElementCount", parameterValue.Count);
             NotifyClients();
         }
 
@@ -423,11 +425,10 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 this.parameterValue.Clear();
                 this.parameterValue.AddRange(val);
 
-                // While notifications are disabled, ElementCount is left stale after a length
-                // change.
+                // ElementCount follows a length change also while notifications are disabled.
+                UpdateAttribute("ElementCount", parameterValue.Count);
                 if (clientNotificationsEnabled)
                 {
-                    UpdateAttribute("ElementCount", parameterValue.Count);
                     NotifyClients();
                 }
             }

@@ -7,14 +7,14 @@ using ParameterInterfaces2;
 namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 {
     /// <summary>
-    /// List-backed ulong parameter, though it is tagged VT_I4 like the bool variants.
+    /// List-backed ulong parameter, tagged VT_I8 like LongLongArrayParameter.
     /// </summary>
     public class LongLongListParameter : ListParameter<UInt64>
     {
         #region --- object ---
 
         public LongLongListParameter()
-            : base(VarEnum.VT_I4,
+            : base(VarEnum.VT_I8,
                     0,
                     StringToLongLong,
                     ValueEqual)

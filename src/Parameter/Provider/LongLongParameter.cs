@@ -138,13 +138,18 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             try
             {
                 // Any value not unboxable as ulong, including a string or a boxed int, gives
-                // InvalidCastException and status -8; an out-of-range value gives -1.
+                // InvalidCastException and status -8; an out-of-range value gives -9.
                 Set((ulong)val);
             }
             catch (InvalidCastException ice)
             {
                 result = -8;
                 additionalInfo = ice.Message;
+            }
+            catch (ArgumentOutOfRangeException o)
+            {
+                result = -9;
+                additionalInfo = o.Message;
             }
             catch (Exception e)
             {

@@ -7,14 +7,14 @@ using ParameterInterfaces2;
 namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 {
     /// <summary>
-    /// Queue-backed ulong parameter, tagged VT_I4 like the other collection variants.
+    /// Queue-backed ulong parameter, tagged VT_I8 like LongLongArrayParameter.
     /// </summary>
     public class LongLongQueueParameter : QueueParameter<ulong>
     {
         #region --- object ---
 
         public LongLongQueueParameter()
-            : base(VarEnum.VT_I4,
+            : base(VarEnum.VT_I8,
                     0,
                     StringToLongLong,
                     ValueEqual)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using Lornevia.CommonAndInterfaces.Interop.Parameter2;
 using Lornevia.CommonAndInterfaces.Interop.StructuredParameterStorage;
@@ -412,8 +413,10 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             {
                 MsgLog.LogDebugMessage(e.Message + ", " + name);
             }
-            // Written outside the try, so exceptions from storage or GetValue reach the caller.
-            stg2.SetStrValue("value", GetValue().ToString());
+            // Written outside the try, so exceptions from storage or GetValue reach the caller. An
+            // array value is written as the comma-separated text that the parameters' string input reads.
+            object value = GetValue();
+            stg2.SetStrValue("value", value is Array ? String.Join(",", Array.ConvertAll(new ArrayList((Array)value).ToArray(), e => Convert.ToString(e, CultureInfo.InvariantCulture))) : value.ToString());
             stg2.SetStrValue("timeStamp", timeStamp.ToString());
         }
 

@@ -50,8 +50,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             // The stored type is the element type combined with the array flag.
             parameterType = elementType | VarEnum.VT_ARRAY;
 
-            // ElementCount is refreshed only by HandleValueUpdate; Enqueue, Dequeue and RemoveAll
-            // leave it stale.
+            // ElementCount follows every change of the count.
             AddAttribute("ElementCount", 0);
         }
 
@@ -93,13 +92,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 
         public T[] Set(object val)
         {
-            // The exact-type comparison means a subclass instance falls through to the logged
-            // branch.
+            // A QueueParameter<T> of any subclass is copied.
             if (val.GetType() == typeof(T[]))
             {
                 Set((T[])val);
             }
-            else if (val.GetType() == typeof(QueueParameter<T>))
+            else if (val is QueueParameter<T>)
             {
                 // GetValue returns a fresh T[] snapshot in dequeue order.
                 Set(((QueueParameter<T>)val).GetValue());
@@ -133,6 +131,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         public void Enqueue(T newValue)
         {
             parameterValue.Enqueue(newValue);
+            UpdateAttribute("ElementCount", parameterValue.Count);
             NotifyClients();
         }
 
@@ -147,6 +146,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             {
                 parameterValue.Enqueue(value);
             }
+            UpdateAttribute("ElementCount", parameterValue.Count);
             NotifyClients();
         }
 
@@ -154,6 +154,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         {
             // Throws InvalidOperationException on an empty queue, before any notification.
             var val = parameterValue.Dequeue();
+            UpdateAttribute("ElementCount", parameterValue.Count);
             NotifyClients();
             return val;
         }
@@ -161,6 +162,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         public void RemoveAll()
         {
             parameterValue.Clear();
+            UpdateAttribute("ElementCount", parameterValue.Count);
             NotifyClients();
         }
 
@@ -349,11 +351,10 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                     parameterValue.Enqueue(value);
                 }
 
-                // While notifications are disabled, ElementCount is left stale after a length
-                // change.
+                // ElementCount follows a length change also while notifications are disabled.
+                UpdateAttribute("ElementCount", parameterValue.Count);
                 if (clientNotificationsEnabled)
                 {
-                    UpdateAttribute("ElementCount", parameterValue.Count);
                     NotifyClients();
                 }
             }

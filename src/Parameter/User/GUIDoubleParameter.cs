@@ -12,6 +12,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
     {
         private NumericUpDown numericUpDown;
         /// <summary>
+        /// Set on the control's thread once the first value has set the limits and wired ValueChanged,
+        /// whichever thread that value arrived on (ParameterProxy clears firstChange before a marshalled pass).
+        /// </summary>
+        private bool firstValueShown;
+        /// <summary>
         /// Zero disables scaling for value and limits.
         /// </summary>
         public Decimal scaleFactor = 0.1M;
@@ -54,7 +59,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     return;
                 }
 
-                if (firstChange)
+                if (!firstValueShown)
                 {
                     // Limits before value so the first value is checked against the store's range.
                     UpdateMinMax(pIUnkParam);
@@ -70,11 +75,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     numericUpDown.Value = (Decimal)GetValue();
                 }
 
-                if (firstChange && numericUpDown != null)
+                if (!firstValueShown && numericUpDown != null)
                 {
                     // Subscribed only after the first display so it does not feed back through
                     // SetValue.
                     numericUpDown.ValueChanged += new System.EventHandler(this.numericUpDownValueChanged);
+                    firstValueShown = true;
                 }
             }
 

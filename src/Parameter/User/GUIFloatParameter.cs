@@ -12,6 +12,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
     {
         private NumericUpDown numericUpDown;
         /// <summary>
+        /// Set on the control's thread once the first value has set the limits and wired ValueChanged,
+        /// whichever thread that value arrived on (ParameterProxy clears firstChange before a marshalled pass).
+        /// </summary>
+        private bool firstValueShown;
+        /// <summary>
         /// Zero disables scaling.
         /// </summary>
         public Decimal scaleFactor = 0.1M;
@@ -40,10 +45,6 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
             }
         }
 
-        /// <summary>
-        /// Unlike the other GUI proxies, limits are set only from the first value; AttributeChanged
-        /// is not overridden here.
-        /// </summary>
         protected override void ValueChanged(object val, ulong time, object pIUnkParam)
         {
             base.ValueChanged(val, time, pIUnkParam);
@@ -55,7 +56,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     return;
                 }
 
-                if (firstChange)
+                if (!firstValueShown)
                 {
                     UpdateMinMax(pIUnkParam);
                 }
@@ -70,12 +71,23 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     numericUpDown.Value = (Decimal)GetValue();
                 }
 
-                if (firstChange && numericUpDown != null)
+                if (!firstValueShown && numericUpDown != null)
                 {
                     // Subscribed after the first display so that display does not call SetValue.
                     numericUpDown.ValueChanged += new System.EventHandler(this.numericUpDownValueChanged);
+                    firstValueShown = true;
                 }
             }
+        }
+        protected override void AttributeChanged(string attributeName, object attributeValue, object pIUnkParam)
+        {
+            if (numericUpDown != null && numericUpDown.InvokeRequired)
+            {
+                numericUpDown.BeginInvoke(new AttributeChangedDelegate(AttributeChanged),
+                                          new object[] { attributeName, attributeValue, pIUnkParam });
+                return;
+            }
+            UpdateMinMax(pIUnkParam);
         }
 
         private void numericUpDownValueChanged(object sender, System.EventArgs e)

@@ -11,6 +11,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
     public class GUIIntParameter : IntParameterProxy
     {
         private NumericUpDown numericUpDown;
+        /// <summary>
+        /// Set on the control's thread once the first value has set the limits and wired ValueChanged,
+        /// whichever thread that value arrived on (ParameterProxy clears firstChange before a marshalled pass).
+        /// </summary>
+        private bool firstValueShown;
         private CheckBox checkBox;
         /// <summary>
         /// Zero means no scaling, in display and in limits alike.
@@ -65,7 +70,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     return;
                 }
 
-                if (firstChange)
+                if (!firstValueShown)
                 {
                     // Limits are applied before the value, so the first value is not checked
                     // against the control's default range.
@@ -82,11 +87,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     numericUpDown.Value = GetValue();
                 }
 
-                if (firstChange && numericUpDown != null)
+                if (!firstValueShown && numericUpDown != null)
                 {
                     // ValueChanged is subscribed only after the first value is shown, so that
                     // first display does not echo back through SetValue as a local edit.
                     numericUpDown.ValueChanged += new System.EventHandler(this.numericUpDownValueChanged);
+                    firstValueShown = true;
                 }
             }
             else if (checkBox != null)

@@ -11,6 +11,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
     public class GUILongLongParameter : LongLongParameterProxy
     {
         private NumericUpDown numericUpDown;
+        /// <summary>
+        /// Set on the control's thread once the first value has set the limits and wired ValueChanged,
+        /// whichever thread that value arrived on (ParameterProxy clears firstChange before a marshalled pass).
+        /// </summary>
+        private bool firstValueShown;
         private CheckBox checkBox;
         /// <summary>
         /// Zero means no scaling for both value and limits.
@@ -65,7 +70,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     return;
                 }
 
-                if (firstChange)
+                if (!firstValueShown)
                 {
                     // Limits first, so the first value is checked against the store's range and
                     // not the control's default one.
@@ -81,11 +86,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     numericUpDown.Value = GetValue();
                 }
 
-                if (firstChange && numericUpDown != null)
+                if (!firstValueShown && numericUpDown != null)
                 {
                     // Subscribed after the first display so that setting Value here does not call
                     // SetValue.
                     numericUpDown.ValueChanged += new System.EventHandler(this.numericUpDownValueChanged);
+                    firstValueShown = true;
                 }
             }
             else if (checkBox != null)

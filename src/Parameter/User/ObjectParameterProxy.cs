@@ -34,10 +34,16 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         #region Public Methods
 
         /// <summary>
-        /// Ignores its argument; nothing is buffered, no event is raised and hasChanged is not set.
+        /// Buffers the value; it reaches the store only through AcceptChanges.
         /// </summary>
         public void SetValue(object newValue)
         {
+            if (!Equals(newValue, localValue))
+            {
+                hasChanged = true;
+                localValue = newValue;
+                OnValueChangeEvent(new ValueChangeEventArgs(newValue, 0, ChangeType.PCT_LOCAL, null));
+            }
         }
 
         /// <summary>
@@ -70,14 +76,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                 MsgLog.LogDebugMessage("Value was null for: " + Path);
                 return;
             }
-            // Only an instance of exactly System.Object passes; a value of any derived type is
-            // logged and ignored.
-            if (val.GetType() == typeof(object))
-            {
-                localValue = val;
-                return;
-            }
-            MsgLog.LogDebugMessage("Unexpected data type for: " + Path);
+            localValue = val;
         }
 
         protected override void AttributeChanged(string attributeName, object attributeValue, object pIUnkParam)

@@ -847,14 +847,13 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     {
                         getCookie = 0;
                         opType="Get/poll";
+                        isValid = true;
                     }
                     if (cookie == subscribeCookie)
                     {
-                        getCookie = 0;
+                        subscribeCookie = 0;
                         opType="Subscribe";
                     }
-                        
-                    isValid = true;
                 }
                 else if (cookie == setCookie)
                 {
