@@ -112,16 +112,14 @@ namespace Lornevia.CommonAndInterfaces.Utility
         {
             CalculatePercent();
 
-            // Counts 20 down to 0, then resets on the next tick, so listeners are notified on 20
-            // of every 21 ticks.
+            // Counts 20 ticks down to 0, then notifies listeners once and starts again: once a second.
             secondTicks--;
-            if (secondTicks >= 0)
+            if (secondTicks <= 0)
             {
                 // Notify clients
                 NotifyTimeRemaining(_timeRemaining);
-            }
-            else
                 secondTicks = 20;
+            }
         }
 
         private void NotifyTimeRemaining(int timeRemaining)
@@ -352,6 +350,9 @@ namespace Lornevia.CommonAndInterfaces.Utility
                 }
                 else
                     completionFraction = index > 0 ? 1 : 0;
+                // The jump shows at once, also when the new target equals the snapped fraction.
+                if (firstLaunch == false)
+                    ShowFraction();
             }
             catch (System.Exception)
             {
@@ -372,21 +373,29 @@ namespace Lornevia.CommonAndInterfaces.Utility
                 // Advances only while behind the target and may overshoot it by up to one
                 // increment. The bar then waits for the next SetReferencePoint.
                 lastCompletionFraction += incrementPerTimerInterval;
-                int width, height;
-                int x, y;
-                width = (int)Math.Floor(this.ClientRectangle.Width * lastCompletionFraction);
-                height = this.ClientRectangle.Height;
-                x = this.ClientRectangle.X;
-                y = this.ClientRectangle.Y;
-                if ((width > 0) && (height > 0))
-                {
-                    progress = new Rectangle(x, y, width, height);
-                    this.Invalidate(progress);
-                    // Ticks left times 50 ms, converted to whole seconds, plus one so a running
-                    // bar never shows 0. For example, fraction 0.5 with increment 0.005 gives 100
-                    // ticks, 5000 ms, 5, shown as 6.
-                    _timeRemaining = 1 + (int)(TIMER_INTERVAL * ((1 - lastCompletionFraction) / incrementPerTimerInterval))/1000;
-                }
+                ShowFraction();
+            }
+        }
+
+        /// <summary>
+        /// Redraws the bar and recalculates the time remaining at lastCompletionFraction.
+        /// </summary>
+        private void ShowFraction()
+        {
+            int width, height;
+            int x, y;
+            width = (int)Math.Floor(this.ClientRectangle.Width * lastCompletionFraction);
+            height = this.ClientRectangle.Height;
+            x = this.ClientRectangle.X;
+            y = this.ClientRectangle.Y;
+            if ((width > 0) && (height > 0))
+            {
+                progress = new Rectangle(x, y, width, height);
+                this.Invalidate(progress);
+                // Ticks left times 50 ms, converted to whole seconds, plus one so a running
+                // bar never shows 0. For example, fraction 0.5 with increment 0.005 gives 100
+                // ticks, 5000 ms, 5, shown as 6.
+                _timeRemaining = 1 + (int)(TIMER_INTERVAL * ((1 - lastCompletionFraction) / incrementPerTimerInterval))/1000;
             }
         }
 

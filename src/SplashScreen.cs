@@ -406,9 +406,9 @@ namespace Lornevia.CommonAndInterfaces.Utility
       // "daily". With no colon or several colons the value stays empty.
       string[] result = VersionInfoText.Split(':');
       if (result.Length == 2) value = result[1];
-      // Only the first five letters are compared, case-insensitively. Unknown kinds return the
-      // stored text unchanged.
-      switch (VersionInfoText.Substring(0, 5).ToLower())
+      // Only the first five letters are compared, case-insensitively. Unknown kinds, shorter
+      // texts among them, return the stored text unchanged.
+      switch (VersionInfoText.Substring(0, Math.Min(5, VersionInfoText.Length)).ToLower())
       {
         case "daily":
           VersionInfoText = Properties.Resources.DailyBuild + value;

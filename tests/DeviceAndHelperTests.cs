@@ -111,6 +111,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       Assert.Equal("wreck", PositionObjectsUtilities.ConvertToString(node, "comments"));
       Assert.True(PositionObjectsUtilities.ConvertToBoolean(node, "isobjecthighlighted"));
       Assert.Equal(SaAlarmState.Alarm, PositionObjectsUtilities.ConvertToAlarmState(node, "alarmstate"));
+      target.Comments = "diver's buoy & chain";
+      Assert.Equal("diver's buoy & chain", PositionObjectsUtilities.ConvertToString(Node(PositionObjectsUtilities.MakePositionObjectXml(target)), "comments"));
 
       var mark = new PositionObject(null, 59.0, 10.0, null);
       node = Node(PositionObjectsUtilities.MakePositionObjectRelativePositionXml(mark));

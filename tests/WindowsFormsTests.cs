@@ -71,6 +71,14 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       Assert.True(WaitFor(() => form.IsDisposed));
       Assert.Null(SplashScreen.SplashForm);
       Assert.NotNull(RegistryAccess.GetStringRegistryValue(RegistryAccess.RegistryType.Configuration, @"Software\LorneviaTests\Splash\Splash", "Increment", null));
+
+      RegistryAccess.SetStringRegistryValue(RegistryAccess.RegistryType.Configuration, @"Software\LorneviaTests\Splash\SystemInfo", "VersionInfo", "Beta");
+      SplashScreen.ShowSplashScreen();
+      Assert.True(WaitFor(() => SplashScreen.SplashForm != null && SplashScreen.SplashForm.IsHandleCreated));
+      form = SplashScreen.SplashForm;
+      Assert.Equal("Beta", OnFormThread(form, () => ((Label)Field(form, "_labelVersionInfo")).Text));
+      SplashScreen.CloseForm();
+      Assert.True(WaitFor(() => form.IsDisposed));
     }
 
     [Fact]
@@ -103,14 +111,24 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       Assert.Matches(@"^0\.\d+ $", percents);
       Assert.Matches(@"^\.\d{6}$", stg.GetStrValue("Increment", null));
 
-      int remaining = -1;
-      bar.OnProgressTimeTick += (s, e) => remaining = e.TimeLeft;
+      int remaining = -1, events = 0;
+      bar.OnProgressTimeTick += (s, e) => { remaining = e.TimeLeft; events++; };
       bar.Start();
       bar.SetReferencePoint();
       Assert.True(WaitFor(() => remaining > 0, true));
       Assert.Matches(@"^\d+ s$", bar.TimeRemaining);
+      Assert.True(WaitFor(() => (int)Field(bar, "actualTicks") >= 40, true));
+      Assert.InRange(events, 1, 3);
       bar.ClearBar();
       Assert.Equal(0, remaining);
+
+      var firstRun = new ProgressBarTimed { Size = new Size(200, 10) };
+      firstRun.SetStorage(new ParamStg(XmlStructuredStorage.CreateEmpty()), "0.0015", "");
+      firstRun.Start();
+      firstRun.SetReferencePoint();
+      firstRun.SetReferencePoint();
+      Assert.Equal("1 s", firstRun.TimeRemaining);
+      firstRun.ClearBar();
 
       var registryBar = new ProgressBarTimed { RegistryPath = @"Software\LorneviaTests\Bar" };
       registryBar.Start();

@@ -181,8 +181,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.PositionObjects
         }
 
         /// <summary>
-        /// The value is inserted verbatim without escaping, so a comment containing ' or &lt; would
-        /// produce malformed XML.
+        /// The value is escaped for an XML attribute, so a comment containing ' or &lt; reads back unchanged.
         /// </summary>
         public static string AddNullableStringXmlAttribute(string attributeName, string attributeValue)
         {
@@ -192,7 +191,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.PositionObjects
             }
             else
             {
-                return " " + attributeName + "='" + attributeValue + "'";
+                return " " + attributeName + "='" + System.Security.SecurityElement.Escape(attributeValue) + "'";
             }
         }
 
