@@ -81,10 +81,9 @@ namespace Lornevia.CommonAndInterfaces.Utility.GeographicalHelpers
         public static string Longitude2Text(double radians, ILanguageManager languageManager, bool showSeconds)
         {
             // Converts once to degrees; the hemisphere letter uses the sign, while the degree,
-            // minute and second parts are taken from the absolute value, rounded once at the precision
-            // shown (1/10000 of a second, or of a minute) to seconds, so a carry reaches minutes and degrees.
+            // minute and second parts are taken from the absolute value.
             double degrees = ToDegrees(radians);
-            double absSeconds = Math.Round(Math.Abs(degrees) * (showSeconds ? 36000000 : 600000)) * (showSeconds ? 1 : 60) / 10000;
+            double absSeconds = ToShownSeconds(degrees, showSeconds);
 
             if (showSeconds)
             {
@@ -108,7 +107,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.GeographicalHelpers
             // The same split as for longitude; a negative latitude only changes the letter, never
             // the numbers.
             double degrees = ToDegrees(radians);
-            double absSeconds = Math.Round(Math.Abs(degrees) * (showSeconds ? 36000000 : 600000)) * (showSeconds ? 1 : 60) / 10000;
+            double absSeconds = ToShownSeconds(degrees, showSeconds);
 
             if (showSeconds)
             {
@@ -140,6 +139,15 @@ namespace Lornevia.CommonAndInterfaces.Utility.GeographicalHelpers
             }
 
             return longitude <= 0 ? "W" : "E";
+        }
+
+        /// <summary>
+        /// The absolute value in seconds, rounded once at the precision shown (1/10000 of a second, or
+        /// of a minute without seconds), so that a carry reaches the minutes and degrees.
+        /// </summary>
+        private static double ToShownSeconds(double degrees, bool showSeconds)
+        {
+            return Math.Round(Math.Abs(degrees) * (showSeconds ? 36000000 : 600000)) * (showSeconds ? 1 : 60) / 10000;
         }
 
         private static int GetDegrees(double value)
