@@ -417,7 +417,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
             if (eraseBackground)
             {
                 // Do a background paint process
-                e.Graphics.FillRectangle(new SolidBrush(this.BackColor), this.ClientRectangle);
+                using (SolidBrush background = new SolidBrush(this.BackColor))
+                    e.Graphics.FillRectangle(background, this.ClientRectangle);
                 eraseBackground = false;
             }
 
@@ -428,16 +429,23 @@ namespace Lornevia.CommonAndInterfaces.Utility
                 // Do a default paint process + force paint
                 if (progress.Width > 0)
                 {
-                    LinearGradientBrush brush3 = new LinearGradientBrush(
+                    using (LinearGradientBrush brush3 = new LinearGradientBrush(
                         progress,
                         Color.FromArgb(58, 96, 151),
                         Color.FromArgb(181, 237, 254),
-                        LinearGradientMode.Horizontal);
-                    e.Graphics.FillRectangle(brush3, progress);
+                        LinearGradientMode.Horizontal))
+                        e.Graphics.FillRectangle(brush3, progress);
                 }
             }
 
             base.OnPaint(e);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                timer.Dispose();
+            base.Dispose(disposing);
         }
 
         private double ElapsedMilliSeconds()

@@ -22,6 +22,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
 
     private static SplashScreen splashForm;
     private static Thread thread;
+    private static ManualResetEvent formCreated = new ManualResetEvent(false);
     private double opacityIncrement = 0.05;
     private const double OpacityDecrement = 0.08;
     private const int TimerInterval = 50;
@@ -246,7 +247,10 @@ namespace Lornevia.CommonAndInterfaces.Utility
         // process alive on its own.
         thread = new Thread(ShowForm) { IsBackground = true };
         thread.SetApartmentState(ApartmentState.STA);
+        formCreated.Reset();
         thread.Start();
+        // Waits until the splash thread has set splashForm, so the check above and CloseForm see it.
+        formCreated.WaitOne();
       }
       catch (System.Exception)
       {
@@ -330,11 +334,13 @@ namespace Lornevia.CommonAndInterfaces.Utility
       try
       {
         splashForm = new SplashScreen();
+        formCreated.Set();
         ShowSplashForm();
       }
       catch (System.Exception)
       {
         //Dont log the exception
+        formCreated.Set();
       }
     }
 
@@ -438,8 +444,11 @@ namespace Lornevia.CommonAndInterfaces.Utility
       {
         // The position is "left;top" in pixels, e.g. "143;25" gives Left 143 and Top 25. In
         // finally, so the default still applies when the lookup throws ArgumentNullException.
-        control.Left = Convert.ToInt32(position.Split(';')[0]);
-        control.Top = Convert.ToInt32(position.Split(';')[1]);
+        // A stored value without the separator falls back to the default.
+        string[] leftTop = position.Split(';');
+        if (leftTop.Length < 2) leftTop = defaultValue.Split(';');
+        control.Left = Convert.ToInt32(leftTop[0]);
+        control.Top = Convert.ToInt32(leftTop[1]);
       }
     }
 

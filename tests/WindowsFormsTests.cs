@@ -95,6 +95,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       SplashLauncher.CloseForm();
       Assert.True(thread.Join(10000));
       Assert.True(form.IsDisposed);
+
+      // Closed right after it is shown, the splash still closes.
+      SplashLauncher.ShowSplashScreen(data);
+      thread = (Thread)Field(typeof(SplashLauncher), "thread");
+      SplashLauncher.CloseForm();
+      Assert.True(thread.Join(10000));
     }
 
     [Fact]

@@ -39,6 +39,13 @@ namespace Lornevia.ApplicationManagement.LorneviaApplication
             base.OnClientSizeChanged(e);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                progressTimer.Dispose();
+            base.Dispose(disposing);
+        }
+
         void progressTimer_Tick(object sender, EventArgs e)
         {
             this.Invalidate();
@@ -67,12 +74,16 @@ namespace Lornevia.ApplicationManagement.LorneviaApplication
             blackBrush3.WrapMode = WrapMode.TileFlipX;
 
             // Fill entire background
-            e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(0, 0, 0)), this.ClientRectangle);
+            using (SolidBrush background = new SolidBrush(Color.FromArgb(0, 0, 0)))
+                e.Graphics.FillRectangle(background, this.ClientRectangle);
 
             // First fill side blocks
             e.Graphics.FillRectangle(blackBrush, leftRectangle);
             e.Graphics.FillRectangle(blackBrush2, middleRectangle);
             e.Graphics.FillRectangle(blackBrush3, rightRectangle);
+            blackBrush.Dispose();
+            blackBrush2.Dispose();
+            blackBrush3.Dispose();
 
             // Update position
             if (blockRectangle.X > this.ClientRectangle.Width)

@@ -14,6 +14,7 @@ namespace Lornevia.ApplicationManagement.LorneviaApplication
         static Thread thread = null;
         static private SplashData data;
         static private SplashForm splashForm = null;
+        static private ManualResetEvent formShown = new ManualResetEvent(false);
 
         ////////////////////////////
         // Shows the spash screen inside a thread. 
@@ -28,7 +29,11 @@ namespace Lornevia.ApplicationManagement.LorneviaApplication
             thread.IsBackground = true;
             // Windows Forms needs a single-threaded apartment for the form's message loop.
             thread.SetApartmentState(ApartmentState.STA);
+            formShown.Reset();
             thread.Start();
+            // Waits until the form has its window, so that CloseForm always finds it and hands the
+            // close to the splash thread.
+            formShown.WaitOne();
         }
 
         delegate void EmptyMethodDelegate();
@@ -53,11 +58,13 @@ namespace Lornevia.ApplicationManagement.LorneviaApplication
             try
             {
                 splashForm = new SplashForm(data);
+                splashForm.HandleCreated += delegate { formShown.Set(); };
                 // Blocks this thread in the form's own message loop until the form closes.
                 Application.Run(splashForm);
             }
             catch (Exception)
             {
+                formShown.Set();
             }
         }
     }
