@@ -252,6 +252,17 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       object count;
       array.GetAttribute("ElementCount", out count);
       Assert.Equal(2, count);
+
+      // Array parameters compare and hash by their elements; unset ones are equal and enumerate nothing.
+      Assert.True(new IntArrayParameter("Ints", "", new[] { 1, 2 }).Equals(new IntArrayParameter("Ints", "", new[] { 1, 2 })));
+      Assert.False(new IntArrayParameter("Ints", "", new[] { 1, 2 }).Equals(new IntArrayParameter("Ints", "", new[] { 1, 3 })));
+      Assert.True(new DoubleArrayParameter().Initialize("D", "", new[] { 0.5 }).Equals(new DoubleArrayParameter().Initialize("D", "", new[] { 0.5 })));
+      Assert.True(new FloatArrayParameter().Initialize("F", "", new[] { 0.5f }).Equals(new FloatArrayParameter().Initialize("F", "", new[] { 0.5f })));
+      Assert.True(new StringArrayParameter().Initialize("S", "", new[] { "a" }).Equals(new StringArrayParameter().Initialize("S", "", new[] { "a" })));
+      Assert.True(new DoubleArrayParameter().Equals(new DoubleArrayParameter()));
+      Assert.Equal(new DoubleArrayParameter().GetHashCode(), new DoubleArrayParameter().GetHashCode());
+      Assert.Empty(new DoubleArrayParameter());
+      Assert.Empty(new IntArrayParameter());
     }
 
     [Fact]

@@ -177,30 +177,28 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 
             BoolArrayParameter p = (BoolArrayParameter)obj;
 
-            // This compares array references, so two parameters with equal contents but separate
-            // arrays are not equal.
-            if (!parameterValue.Equals(p.parameterValue)) return false;
+            // Compares the elements; two unset values are equal.
+            if (!StructuralComparisons.StructuralEqualityComparer.Equals(parameterValue, p.parameterValue)) return false;
 
-            if (!name.Equals(p.name)) return false;
+            if (!String.Equals(name, p.name)) return false;
 
-            if (!parameterType.Equals(parameterType)) return false;
+            if (!parameterType.Equals(p.parameterType)) return false;
 
             return true;
         }
 
         public override int GetHashCode()
         {
-            return parameterValue.GetHashCode();
+            return StructuralComparisons.StructuralEqualityComparer.GetHashCode(parameterValue);
         }
 
         public override String ToString()
         {
-            return parameterValue.ToString();
+            return parameterValue == null ? "" : String.Join(",", parameterValue);
         }
 
         /// <summary>
-        /// Returns null rather than an empty enumerator when no array is set, so foreach over an
-        /// unset parameter throws.
+        /// Enumerates nothing when no array is set.
         /// </summary>
         public IEnumerator GetEnumerator()
         {
@@ -208,7 +206,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             {
                 return parameterValue.GetEnumerator();
             }
-            return null;
+            return new bool[0].GetEnumerator();
         }
 
         public bool this[int index]

@@ -197,12 +197,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 
             // cast to this derived type
             DoubleArrayParameter objAsDoubleArrayParameter = (DoubleArrayParameter)obj;
-            // compare properties from base class
-            if (!this.parameterValue.Equals(objAsDoubleArrayParameter.parameterValue))
+            // compare properties from base class; the values by their elements, two unset values are equal
+            if (!StructuralComparisons.StructuralEqualityComparer.Equals(this.parameterValue, objAsDoubleArrayParameter.parameterValue))
                 return false;
-            if (!this.name.Equals(objAsDoubleArrayParameter.name))
+            if (!String.Equals(this.name, objAsDoubleArrayParameter.name))
                 return false;
-            if (!this.parameterType.Equals(this.parameterType))
+            if (!this.parameterType.Equals(objAsDoubleArrayParameter.parameterType))
                 return false;
 
             return true;
@@ -211,14 +211,15 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         public override int GetHashCode()
         {
             int hashCode;
-            hashCode = this.parameterValue.GetHashCode();
+            hashCode = StructuralComparisons.StructuralEqualityComparer.GetHashCode(this.parameterValue);
 
             return hashCode;
         }
 
         public override string ToString()
         {
-            String outString = this.parameterValue.ToString();
+            // The elements as CopyFrom parses them: invariant culture, separated by commas.
+            String outString = this.parameterValue == null ? "" : String.Join(",", Array.ConvertAll(this.parameterValue, v => v.ToString(CultureInfo.InvariantCulture)));
 
             return outString;
         }
@@ -226,8 +227,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         #region Implementation of IEnumerable
         public IEnumerator GetEnumerator()
         {
-            IEnumerator retVal = null;
-            // Returns null, not an empty enumerator, while no value is set.
+            IEnumerator retVal = new double[0].GetEnumerator();
+            // Enumerates nothing while no value is set.
             if (this.parameterValue != null)
                 retVal = this.parameterValue.GetEnumerator();
             return retVal;

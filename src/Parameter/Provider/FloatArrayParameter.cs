@@ -198,12 +198,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 
             // cast to this derived type
             FloatArrayParameter objAsFloatArrayParameter = (FloatArrayParameter)obj;
-            // compare properties from base class
-            if (!this.parameterValue.Equals(objAsFloatArrayParameter.parameterValue))
+            // compare properties from base class; the values by their elements, two unset values are equal
+            if (!StructuralComparisons.StructuralEqualityComparer.Equals(this.parameterValue, objAsFloatArrayParameter.parameterValue))
                 return false;
-            if (!this.name.Equals(objAsFloatArrayParameter.name))
+            if (!String.Equals(this.name, objAsFloatArrayParameter.name))
                 return false;
-            if (!this.parameterType.Equals(this.parameterType))
+            if (!this.parameterType.Equals(objAsFloatArrayParameter.parameterType))
                 return false;
 
             return true;
@@ -212,22 +212,23 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         public override int GetHashCode()
         {
             int hashCode;
-            hashCode = this.parameterValue.GetHashCode();
+            hashCode = StructuralComparisons.StructuralEqualityComparer.GetHashCode(this.parameterValue);
 
             return hashCode;
         }
 
         public override string ToString()
         {
-            String outString = this.parameterValue.ToString();
+            // The elements as CopyFrom parses them: invariant culture, separated by commas.
+            String outString = this.parameterValue == null ? "" : String.Join(",", Array.ConvertAll(this.parameterValue, v => v.ToString(CultureInfo.InvariantCulture)));
 
             return outString;
         }
         #region Implementation of IEnumerable
         public IEnumerator GetEnumerator()
         {
-            IEnumerator retVal = null;
-            // Returns null, not an empty enumerator, while no value is set.
+            IEnumerator retVal = new float[0].GetEnumerator();
+            // Enumerates nothing while no value is set.
             if (this.parameterValue != null)
                 retVal = this.parameterValue.GetEnumerator();
             return retVal;

@@ -189,19 +189,18 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 
             IntArrayParameter param = (IntArrayParameter)obj;
             
-            // Array.Equals compares references; it also throws when this parameter's array is
-            // still null.
-            if (!this.parameterValue.Equals(param.parameterValue))
+            // Compares the elements; two unset values are equal.
+            if (!StructuralComparisons.StructuralEqualityComparer.Equals(this.parameterValue, param.parameterValue))
             {
                 return false;
             }
             
-            if (!this.name.Equals(param.name))
+            if (!String.Equals(this.name, param.name))
             {
                 return false;
             }
             
-            if (!this.parameterType.Equals(this.parameterType))
+            if (!this.parameterType.Equals(param.parameterType))
             {
                 return false;
             }
@@ -215,12 +214,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         /// <returns> The hash code </returns>
         public override int GetHashCode()
         {
-            return parameterValue.GetHashCode();
+            return StructuralComparisons.StructuralEqualityComparer.GetHashCode(parameterValue);
         }
 
         public override String ToString()
         {
-            return parameterValue.ToString();
+            return parameterValue == null ? "" : String.Join(",", parameterValue);
         }
 
         public IEnumerator GetEnumerator()
@@ -231,7 +230,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             }
             else
             {
-                return null;
+                return new int[0].GetEnumerator();
             }
         }
 

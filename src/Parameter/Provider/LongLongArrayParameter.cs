@@ -167,24 +167,24 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 
             LongLongArrayParameter p = (LongLongArrayParameter)obj;
 
-            // This compares array references, not contents.
-            if (!parameterValue.Equals(p.parameterValue)) return false;
+            // Compares the elements; two unset values are equal.
+            if (!StructuralComparisons.StructuralEqualityComparer.Equals(parameterValue, p.parameterValue)) return false;
 
-            if (!name.Equals(p.name)) return false;
+            if (!String.Equals(name, p.name)) return false;
 
-            if (!parameterType.Equals(parameterType)) return false;
+            if (!parameterType.Equals(p.parameterType)) return false;
 
             return true;
         }
 
         public override int GetHashCode()
         {
-            return parameterValue.GetHashCode();
+            return StructuralComparisons.StructuralEqualityComparer.GetHashCode(parameterValue);
         }
 
         public override String ToString()
         {
-            return parameterValue.ToString();
+            return parameterValue == null ? "" : String.Join(",", parameterValue);
         }
 
         public IEnumerator GetEnumerator()
@@ -193,8 +193,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             {
                 return parameterValue.GetEnumerator();
             }
-            // Returns null when unset, so foreach over an unset parameter throws.
-            return null;
+            // Enumerates nothing when unset.
+            return new ulong[0].GetEnumerator();
         }
 
         public ulong this[int index]

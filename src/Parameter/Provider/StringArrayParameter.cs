@@ -183,16 +183,15 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider {
 
       var compObj = (StringArrayParameter)obj;
 
-      // Arrays compare by reference here, so two parameters holding equal but separate arrays are
-      // not equal.
-      if (this.parameterValue.Equals(compObj.parameterValue) == false)
+      // Compares the elements; two unset values are equal.
+      if (StructuralComparisons.StructuralEqualityComparer.Equals(this.parameterValue, compObj.parameterValue) == false)
         return false;
 
-      if (this.name.Equals(compObj.name) == false)
+      if (String.Equals(this.name, compObj.name) == false)
         return false;
 
       // Return true if the fields match.
-      if (this.parameterType.Equals(parameterType) == false)
+      if (this.parameterType.Equals(compObj.parameterType) == false)
         return false;
 
       return true;
@@ -207,8 +206,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider {
     /// </returns>
     public override int GetHashCode()
     {
-      // Throws while the value is still null, as after the default constructor.
-      return this.parameterValue.GetHashCode();
+      return StructuralComparisons.StructuralEqualityComparer.GetHashCode(this.parameterValue);
     }
 
     /// <summary>
@@ -219,8 +217,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider {
     /// </returns>
     public override string ToString()
     {
-      // Array ToString gives the type name, not the elements.
-      return this.parameterValue.ToString();
+      return this.parameterValue == null ? "" : String.Join(",", this.parameterValue);
     }
 
 
@@ -230,12 +227,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider {
     public IEnumerator GetEnumerator()
     {
 
-      // Returns null rather than an empty enumerator while unset, so a foreach over an unset
-      // parameter throws.
+      // Enumerates nothing while unset.
       if (parameterValue != null)
         return parameterValue.GetEnumerator();
       else
-        return null;
+        return new string[0].GetEnumerator();
     }
 
     //Propery to set/get array element
