@@ -62,7 +62,9 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
         tilt.UpdateAttribute("Maximum", 180f);
         Assert.Equal(180M, tiltBox.Maximum);
 
+        rangeBox.Focus();
         rangeBox.Value = 12.3M;
+        countBox.Focus();
         countBox.Value = 9.9M;
         modeBox.Text = "high";
         gainBox.Focus();

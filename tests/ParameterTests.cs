@@ -62,10 +62,15 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       proxy.Terminate();
     }
 
-    private class SilentPublisher : IParameterPublisher3
+    private class SilentPublisher : IParameterPublisher3, IParameterServerDN
     {
       public void SubscribeEx1(string path, IParameterSubscriber2 subscriber, ref int cookie, ref object additionalInfo) { cookie = 42; }
       public void CloseSubscriptionEx(string path, int cookie) { }
+      public void Subscribe_r(string path, object subscriber, ref int cookie, ref int hResult) { cookie = 42; }
+      public void CloseSubscriptionNC_r(string path, int cookie, ref int hResult) { }
+      public void SetParameterNC_r(string path, object value, ref int hResult) { }
+      public void SetParameterByTimeNC_r(string path, object value, ulong time, ref int hResult) { }
+      public void GetParameter_r(string path, object subscriber, ref int cookie, ref int hResult) { cookie = 43; }
     }
 
     [Fact]
@@ -90,6 +95,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       pending.NotifyOperationFinished(42, -1, "No such parameter");
       pending.NotifyValueChanged(42, 7, 0UL, null);
       Assert.False(pending.IsValid());
+      // A poll that the server reports failed leaves the proxy not valid.
+      var polled = new IntParameterProxy { Server = new SilentPublisher(), DataSource = "Sonar", Path = "Range" };
+      polled.PollValue();
+      polled.NotifyOperationFinished(43, -1, "No such parameter");
+      Assert.False(polled.IsValid());
     }
 
     [Fact]
@@ -133,6 +143,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       Assert.Equal(new[] { 3, 4 }, (int[])ints.GetValue());
       Assert.Equal(new[] { 2f }, (float[])floats.GetValue());
       Assert.Equal(new[] { 2.0 }, (double[])doubles.GetValue());
+      // A rejected edit gives way to the value the store reported last.
+      fProxy.SetValue(9f); fProxy.RejectChanges();
+      sProxy.SetValue("z"); sProxy.RejectChanges();
+      Assert.Equal(1.5f, fProxy.GetValue());
+      Assert.Equal("b", sProxy.GetValue());
 
       var level = new IntParameter(); level.Initialize("Level", "", 5); server.Add("Level", level);
       var objectProxy = Proxy<ObjectParameterProxy>(server, "Level");
@@ -263,6 +278,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       Assert.Equal(new DoubleArrayParameter().GetHashCode(), new DoubleArrayParameter().GetHashCode());
       Assert.Empty(new DoubleArrayParameter());
       Assert.Empty(new IntArrayParameter());
+      Assert.True(new IntListParameter("L", "", new[] { 1, 2 }).Equals(new IntListParameter("L", "", new[] { 1, 2 })));
+      // A string parameter set to null prints, compares and hashes.
+      var noText = new StringParameter().Initialize("S", "", null);
+      Assert.Equal("", noText.ToString());
+      Assert.True(noText.Equals(new StringParameter().Initialize("S", "", null)));
+      noText.GetHashCode();
     }
 
     [Fact]

@@ -398,20 +398,26 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             if (stg2 == null)
                 return;
 
+            bool enteredAttributes = false;
             try
             {
                 stg2.EnterKey("attributes");
-                // Throws inside the try if attributes is null, which is logged; the value and
-                // timestamp are still written after the key is left.
+                enteredAttributes = true;
+                // Throws inside the try if attributes is null, which is logged; the key is still
+                // left, so the value and timestamp are written beside it.
                 for(int i=0; i<attributes.Count; i++)
                 {
                     stg2.SetVariantValue(attributes.GetKey(i).ToString(), attributes.GetByIndex(i));
                 }
-                stg2.LeaveKey();
             }
             catch (Exception e)
             {
                 MsgLog.LogDebugMessage(e.Message + ", " + name);
+            }
+            finally
+            {
+                if (enteredAttributes)
+                    stg2.LeaveKey();
             }
             // Written outside the try, so exceptions from storage or GetValue reach the caller. An
             // array value is written as the comma-separated text that the parameters' string input reads.
@@ -601,14 +607,21 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             if (subscribers == null)
                 return;
 
-            // Not locked, unlike NotifyValueChanged; a subscriber that throws stops the later ones
-            // and the caller sees the exception.
+            // Not locked, unlike NotifyValueChanged; as there, a subscriber that throws is logged
+            // and the later ones are still told.
             for (int i = 0; i < subscribers.Count; i++)
             {
                 IParameterSubscriber2 subscriber = (IParameterSubscriber2)subscribers.GetByIndex(i);
-                if (subscriber != null)
+                try
                 {
-                    subscriber.NotifyAttributeChanged((int)subscribers.GetKey(i), Name, o, this);
+                    if (subscriber != null)
+                    {
+                        subscriber.NotifyAttributeChanged((int)subscribers.GetKey(i), Name, o, this);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MsgLog.LogExMessage("NotifyAttributeChanged failed! ", ex, MessageType.StatusMessageError, true);
                 }
 
             }

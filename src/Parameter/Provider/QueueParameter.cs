@@ -206,18 +206,18 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 
             QueueParameter<T> param = (QueueParameter<T>)obj;
 
-            // Queue<T>.Equals compares references, not contents.
-            if (!this.parameterValue.Equals(param.parameterValue))
+            // Compares the elements in order.
+            if (!StructuralComparisons.StructuralEqualityComparer.Equals(this.parameterValue.ToArray(), param.parameterValue.ToArray()))
             {
                 return false;
             }
 
-            if (!this.name.Equals(param.name))
+            if (!String.Equals(this.name, param.name))
             {
                 return false;
             }
 
-            if (!this.parameterType.Equals(this.parameterType))
+            if (!this.parameterType.Equals(param.parameterType))
             {
                 return false;
             }
@@ -231,7 +231,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         /// <returns> The hash code </returns>
         public override int GetHashCode()
         {
-            return parameterValue.GetHashCode();
+            return StructuralComparisons.StructuralEqualityComparer.GetHashCode(parameterValue.ToArray());
         }
 
         public override String ToString()

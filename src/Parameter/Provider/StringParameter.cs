@@ -172,11 +172,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             if (GetType() != obj.GetType())
                 return false;
             StringParameter p2 = (StringParameter)obj;
-            if (this.parameterValue.Equals(p2.parameterValue) == false)
+            if (String.Equals(this.parameterValue, p2.parameterValue) == false)
                 return false;
             if (this.name.Equals(p2.name) == false)
                 return false;
-            if (this.parameterType.Equals(this.parameterType) == false)
+            if (this.parameterType.Equals(p2.parameterType) == false)
                 return false;
             return true;
         }
@@ -186,12 +186,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         /// </summary>
         public override int GetHashCode()
         {
-            return this.parameterValue.GetHashCode();
+            return this.parameterValue == null ? 0 : this.parameterValue.GetHashCode();
         }
 
         public override string ToString()
         {
-            return this.parameterValue.ToString();
+            return this.parameterValue ?? "";
         }
         public string Value
         {

@@ -51,8 +51,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         }
         public override void RejectChanges()
         {
-            // The buffered value is kept; it is replaced only when the store next reports a value.
-            hasChanged = false;
+            // Restores the value the store reported last.
+            base.RejectChanges();
         }
 
         protected override void ValueChanged(object val, ulong time, object pIUnkParam)

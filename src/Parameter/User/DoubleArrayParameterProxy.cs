@@ -68,8 +68,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 
         public override void RejectChanges()
         {
-            // The edited array stays buffered until the store reports again.
-            hasChanged = false;
+            // Restores the value the store reported last.
+            base.RejectChanges();
         }
 
 

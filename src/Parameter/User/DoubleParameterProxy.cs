@@ -49,8 +49,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         }
         public override void RejectChanges()
         {
-            // Leaves the edited value in the buffer until the store reports again.
-            hasChanged = false;
+            // Restores the value the store reported last.
+            base.RejectChanges();
         }
 
         protected override void ValueChanged(object val, ulong time, object pIUnkParam)

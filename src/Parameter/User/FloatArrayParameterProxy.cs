@@ -73,8 +73,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 
         public override void RejectChanges()
         {
-            // The buffer keeps the edited array until the store reports again.
-            hasChanged = false;
+            // Restores the value the store reported last.
+            base.RejectChanges();
         }
 
 

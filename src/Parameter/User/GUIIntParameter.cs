@@ -120,6 +120,9 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 
         private void numericUpDownValueChanged(object sender, System.EventArgs e)
         {
+            // Only focused edits are taken; values set by code are not written back.
+            if (!numericUpDown.Focused)
+                return;
             if (scaleFactor != 0)
             {
                 // Reverses the display scaling and truncates toward zero: 25.07 at 0.1 becomes
@@ -144,7 +147,9 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         }
         private void checkBoxCheckedChanged(object sender, System.EventArgs e)
         {
-            SetValue(Convert.ToInt32(checkBox.Checked));
+            // Only a change of the shown state is taken, not the box following a stored value.
+            if (checkBox.Checked != (GetValue() != 0))
+                SetValue(Convert.ToInt32(checkBox.Checked));
         }
 
         /// <summary>

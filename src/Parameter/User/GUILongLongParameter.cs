@@ -120,6 +120,9 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 
         private void numericUpDownValueChanged(object sender, System.EventArgs e)
         {
+            // Only focused edits are taken; values set by code are not written back.
+            if (!numericUpDown.Focused)
+                return;
             if (scaleFactor != 0)
             {
                 // Casting a negative decimal to UInt64 throws OverflowException; a Minimum of zero
@@ -144,7 +147,9 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         }
         private void checkBoxCheckedChanged(object sender, System.EventArgs e)
         {
-            SetValue(Convert.ToUInt64(checkBox.Checked));
+            // Only a change of the shown state is taken, not the box following a stored value.
+            if (checkBox.Checked != (GetValue() != 0))
+                SetValue(Convert.ToUInt64(checkBox.Checked));
         }
 
         /// <summary>

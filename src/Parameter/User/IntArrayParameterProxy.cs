@@ -72,8 +72,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 
         public override void RejectChanges()
         {
-            // The edited array is kept until the store reports again.
-            hasChanged = false;
+            // Restores the value the store reported last.
+            base.RejectChanges();
         }
 
 

@@ -50,9 +50,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         }
         public override void RejectChanges()
         {
-            // Only clears the flag; the buffer keeps the edited value until the store reports a
-            // new one.
-            hasChanged = false;
+            // Restores the value the store reported last.
+            base.RejectChanges();
         }
 
         protected override void ValueChanged(object val, ulong time, object pIUnkParam)

@@ -50,8 +50,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         }
         public override void RejectChanges()
         {
-            // The buffer keeps the edited value until the store reports a new one.
-            hasChanged = false;
+            // Restores the value the store reported last.
+            base.RejectChanges();
         }
 
         protected override void ValueChanged(object val, ulong time, object pIUnkParam)

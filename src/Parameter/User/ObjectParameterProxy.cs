@@ -63,7 +63,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
 
         public override void RejectChanges()
         {
-            hasChanged = false;
+            // Restores the value the store reported last.
+            base.RejectChanges();
         }
 
         /// <summary>

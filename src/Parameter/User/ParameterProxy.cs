@@ -35,6 +35,10 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         /// </summary>
         private int setCookie = 0;
         private bool isValid;
+        /// <summary>
+        /// The value the store reported last, with its time and parameter; RejectChanges restores it.
+        /// </summary>
+        private ValueChangeEventArgs storedValue;
         protected bool hasChanged = false;
         protected bool firstChange = true;
         /// <summary>
@@ -386,8 +390,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     MsgLog.LogDebugMessage("Parameter must be unsubscribed before a new subscription is established, " + path);
                     Unsubscribe();      // Will spill an error message
                 }
-                // The new name replaces the path before subscribing. Unlike Subscribe(), this
-                // overload does not reset the cookie or check hResult.
+                // The new name replaces the path before subscribing.
                 Initialize(parameterName);
                 if (path != null && path.Length > 0)
                 {
@@ -399,6 +402,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     {
                         int hResult = 0;
                         parameterServer.Subscribe_r(parameterPath, this, ref subscribeCookie, ref hResult);
+                        if (hResult < 0)
+                        {
+                            subscribeCookie = 0;    // No subscription
+                            isValid = false;
+                            MsgLog.LogDebugMessage("Failed to subscribe on parameter:" + path + " Error code:" + hResult.ToString());
+                        }
                     }
                     else if (parameterPublisher != null)
                     {
@@ -485,6 +494,10 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         /// </summary>
         public virtual void RejectChanges()
         {
+            // The buffer gets the value the store reported last back, as if it arrived again.
+            hasChanged = false;
+            if (storedValue != null)
+                ValueChanged(storedValue.parameterValue, storedValue.parameterTime, storedValue.parameterObject);
         }
 
         /// <summary>
@@ -758,6 +771,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                 ValueChanged(vPar, dwlTime, pIUnkParam);
                 firstChange = false;
                 ValueChangeEventArgs args=new ValueChangeEventArgs(vPar,dwlTime,ChangeType.PCT_REMOTE,pIUnkParam);
+                storedValue = args;
                 OnValueChangeEvent(args);
             }
             else if (lCookie == setCookie)
@@ -847,7 +861,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     {
                         getCookie = 0;
                         opType="Get/poll";
-                        isValid = true;
+                        isValid = false;
                     }
                     if (cookie == subscribeCookie)
                     {

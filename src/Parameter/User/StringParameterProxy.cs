@@ -68,9 +68,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
         /// </summary>
         public override void RejectChanges()
         {
-            // The pending local value is kept and not restored; it is replaced only by the next
-            // remote update.
-            hasChanged = false;
+            // Restores the value the store reported last.
+            base.RejectChanges();
         }
 
         /// <summary>

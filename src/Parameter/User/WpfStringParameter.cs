@@ -188,6 +188,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
             }
 
             valueList.Clear();
+            valueDictionary.Clear();
 
             // Entries are separated by ';', so "a;b" yields the choices a and b, and an empty
             // string yields one empty choice.
