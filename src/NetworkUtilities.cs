@@ -64,6 +64,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
             // IPAddress is null on adapters with no address, so they are passed over;
             // FirstOrDefault gives null when no adapter matches.
             var result = ipByMac.FirstOrDefault(ipaddresses => ipaddresses != null && ipaddresses.Length > 0);
+            allNetworkAdapeterConfigurations.Dispose();
+            networkAdapeterConfiguration.Dispose();
 
             return result;
 

@@ -48,20 +48,26 @@ namespace Lornevia.CommonAndInterfaces.Utility
             if (Environment.Is64BitOperatingSystem)
             {
                 // Redirection is turned off only around Start, so a 32-bit process can launch
-                // binaries from the real System32. If Start throws, it is never restored.
+                // binaries from the real System32. It is restored also when Start throws.
                 currentWowValue = Wow64DisableWow64FsRedirection(ref ptrWow64);
             }
-            p.Start();
-            if (wait == true)
+            try
             {
-                p.WaitForExit();
-            }
-            if (Environment.Is64BitOperatingSystem)
-            {
-                if (currentWowValue == true)
+                p.Start();
+                if (wait == true)
                 {
-                    // Revert only when disabling succeeded, otherwise the pointer is meaningless.
-                    Wow64RevertWow64FsRedirection(ptrWow64);
+                    p.WaitForExit();
+                }
+            }
+            finally
+            {
+                if (Environment.Is64BitOperatingSystem)
+                {
+                    if (currentWowValue == true)
+                    {
+                        // Revert only when disabling succeeded, otherwise the pointer is meaningless.
+                        Wow64RevertWow64FsRedirection(ptrWow64);
+                    }
                 }
             }
             return p;

@@ -53,7 +53,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
             {
                 // The cast throws InvalidCastException if the stored value is not a string, for
                 // example a DWORD.
-                returnValue = (string)strPath.GetValue(key);
+                using (strPath)
+                    returnValue = (string)strPath.GetValue(key);
             }
             // A missing path and a missing value are treated alike and both return the default.
             if (returnValue == null)
@@ -84,7 +85,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
 
             if (strPath != null)
             {
-                strPath.SetValue(key, stringValue);
+                using (strPath)
+                    strPath.SetValue(key, stringValue);
             }
             
             return;

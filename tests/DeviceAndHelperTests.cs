@@ -58,6 +58,9 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       Assert.Null(network.GetAdapterId("203.0.113.77"));
     }
 
+    [DllImport("kernel32")]
+    private static extern int RedirectionDisabled();
+
     [Fact]
     public void ProcessUtilitiesRunProgramsAndInspectAssemblies()
     {
@@ -65,6 +68,9 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       Process process = ProcessUtilities.RunApplication("/bin/sh", "-c \"echo $0 > " + output + "\" ran", ProcessWindowStyle.Hidden, true);
       Assert.True(process.HasExited);
       Assert.Equal("ran", File.ReadAllText(output).Trim());
+      // A program that cannot start leaves file-system redirection as it was.
+      Assert.ThrowsAny<Exception>(() => ProcessUtilities.RunApplication("/no/such/program", "", ProcessWindowStyle.Hidden, false));
+      Assert.Equal(0, RedirectionDisabled());
       Assert.EndsWith("\\", ProcessUtilities.WindowsPath() + "\\");
       Assert.True(ProcessUtilities.NeedsComRegistration(typeof(XmlStructuredStorage).Assembly));
       Assert.False(ProcessUtilities.NeedsComRegistration(typeof(DeviceAndHelperTests).Assembly));

@@ -64,10 +64,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Powers
             }
             finally
             {
-                if (_tcpClient.Client.Connected)
-                {
-                    _tcpClient.Client.Close();
-                }
+                // Closes the client and its socket, connected or not.
+                _tcpClient.Close();
             }
             
             return retVal;
@@ -126,10 +124,9 @@ namespace Lornevia.CommonAndInterfaces.Utility.Powers
                 for (int i = 0; i < 3; i++)
                 {
                     // Receice and discard first, as this is what the device send when power is turned on...
-                    _tcpClient.Client.Receive(bytes); // Blocking, but must wait until all is ready
-                    // Decodes the whole 2048-byte buffer, not just the bytes received, so any
-                    // stale bytes from a previous read stay in the text.
-                    string str3 = Encoding.ASCII.GetString(bytes);
+                    int received = _tcpClient.Client.Receive(bytes); // Blocking, but must wait until all is ready
+                    // Only the bytes of this read are decoded.
+                    string str3 = Encoding.ASCII.GetString(bytes, 0, received);
 
                     if (str3.Contains("Internet Power Switch"))
                     {
@@ -155,10 +152,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Powers
             }
             finally
             {
-                if (_tcpClient.Client.Connected)
-                { 
-                    _tcpClient.Client.Close(); 
-                }
+                // Closes the client and its socket, connected or not.
+                _tcpClient.Close();
             }
             return retVal;
         }
