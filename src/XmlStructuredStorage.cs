@@ -232,12 +232,12 @@ namespace Lornevia.CommonAndInterfaces.Utility
          }
       }
 
-      /// <summary>IsOk</summary>
+      /// <summary>IsOk: false also when the xml could not be loaded</summary>
       public bool IsOk
       {
          get
          {
-            return manager != null;
+            return manager != null && currentNode != null;
          }
       }
 
@@ -1190,8 +1190,11 @@ namespace Lornevia.CommonAndInterfaces.Utility
             {
                if (((IHierarchicalParameterStg)this).NavigateDown(key))
                {
+                  // the consumer may enumerate the sub-storage's keys: keep this loop's place
+                  XmlNode enumNode = currentChildEnumNode;
                   yield return this;
                   ((IHierarchicalParameterStg)this).NavigateUp();
+                  currentChildEnumNode = enumNode;
                }
             }
          }
@@ -1235,8 +1238,11 @@ namespace Lornevia.CommonAndInterfaces.Utility
                      }
                   }
 
+                  // the consumer may enumerate the sub-storage's keys: keep this loop's place
+                  XmlNode enumNode = currentChildEnumNode;
                   yield return this;
                   ((IHierarchicalParameterStg)this).NavigateUp();
+                  currentChildEnumNode = enumNode;
                }
             }
          }
@@ -1672,8 +1678,9 @@ namespace Lornevia.CommonAndInterfaces.Utility
       {
          plValueType = 0;
 
-         // step 1: enumerate the attributes
-         if (attributeEnumerationIndex < currentNode.Attributes.Count)
+         // step 1: enumerate the attributes, until the parameter nodes are reached: reading one of those
+         // moves it into a new attribute, which must not be reported again
+         if (parameterNodeEnumeratorIndex == 0 && attributeEnumerationIndex < currentNode.Attributes.Count)
          {
             XmlAttribute value = currentNode.Attributes[attributeEnumerationIndex++];
             pbstrValueName = Escape2NormalChars(value.Name);
@@ -2091,6 +2098,10 @@ namespace Lornevia.CommonAndInterfaces.Utility
          errorDescription = string.Empty;
          manager = new XmlStructuredDocumentManager();
          loadResult = manager.LoadString(xmlString);
+         if (!loadResult)
+         {
+            errorDescription = "Failed to load xml string";
+         }
          currentNode = manager.RootNode;
       }
 
@@ -2124,8 +2135,9 @@ namespace Lornevia.CommonAndInterfaces.Utility
          {
             manager.SaveFile();
          }
-         catch (Exception)
+         catch (Exception e)
          {
+            pbstrErrorDescription = e.Message;
          }
       }
 
@@ -2508,12 +2520,13 @@ namespace Lornevia.CommonAndInterfaces.Utility
 
          currentNode = manager.RootNode;
 
-         // each token in the string is a storage name we have to navigate down
-         foreach (string token in nodes)
+         // each token in the string is a storage name we have to navigate down; the first one names the
+         // root itself, where the navigation starts
+         for (int i = 0; i < nodes.Length; i++)
          {
-            if (currentNode.Name != token)
+            if (i > 0 || currentNode.Name != nodes[i])
             {
-               EnterKey(token);
+               EnterKey(nodes[i]);
             }
          }
       }

@@ -31,6 +31,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       legacy.EnterKey("B");
       legacy.EnterKey("Settings");
       Assert.Equal(@"Root\B\Settings", legacy.StoragePath);
+
+      // Malformed xml is reported, by IsOk and by the string storage interface.
+      Assert.False(XmlStructuredStorage.CreateFromString("<Root>").IsOk);
+      string root, error;
+      ((IXmlStringStorage)XmlStructuredStorage.CreateEmpty()).LoadFromXmlString("<Root>", out root, out error);
+      Assert.NotEqual("", error);
     }
 
     [Fact]
@@ -86,6 +92,14 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       stg.LeaveKey();
       Assert.Equal(new[] { "A", "B" }, stg.Keys);
       Assert.Equal(new[] { "Gains", "Flags", "Script" }, stg.Values);
+      stg.EnterKey("A");
+      stg.EnterKey("X");
+      stg.LeaveKey();
+      stg.LeaveKey();
+      var visited = new List<string>();
+      foreach (XmlStructuredStorage sub in ((IHierarchicalParameterStg2)stg).SubStorages)
+        visited.Add(sub.CurrentNode.Name + ":" + string.Join(",", sub.Keys));
+      Assert.Equal(new[] { "A:X", "B:" }, visited);
 
       ((IElementRemover)stg).DeleteValue("Flags");
       ((IElementRemover)stg).DeleteKey("A");
@@ -129,6 +143,9 @@ namespace Lornevia.CommonAndInterfaces.Utility.Tests
       string error;
       control.SaveNow(out error);
       Assert.Equal(2, XmlStructuredStorage.CreateFromFile(file).GetLongValue("Later", 0));
+      // A storage with no file to save to says so.
+      ((IXmlStorageControl)XmlStructuredStorage.CreateEmpty()).SaveNow(out error);
+      Assert.NotEqual("", error);
     }
 
     [Fact]
