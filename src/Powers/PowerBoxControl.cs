@@ -29,8 +29,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Powers
         /// <returns>true if successfull</returns>
         public bool On()
         {
-            bool retVal = Send("/On *,y");
-            return retVal;
+            return Send("/On *,y");
         }
 
         /// <summary>
@@ -82,8 +81,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Powers
             // value 0 is sent as "/On 1,y".
             int nPlugNumber = ((int) ipsPlugName) + 1;
 
-            bool retVal = Send("/On " + nPlugNumber + ",y");
-            return retVal;
+            return Send("/On " + nPlugNumber + ",y");
         }
 
         /// <summary>
@@ -92,16 +90,14 @@ namespace Lornevia.CommonAndInterfaces.Utility.Powers
         /// <returns>true if successfull</returns>
         public bool Off()
         {
-            bool retVal = Send("/Off *,y");
-            return retVal;
+            return Send("/Off *,y");
         }
 
         public bool Off(IpsPlugName ipsPlugName)
         {
             int plugNumber = ((int)ipsPlugName) + 1;
 
-            bool retVal = Send("/Off " + plugNumber + ",y");
-            return retVal;
+            return Send("/Off " + plugNumber + ",y");
         }
 
         /// <summary>
@@ -126,17 +122,17 @@ namespace Lornevia.CommonAndInterfaces.Utility.Powers
                     // Receice and discard first, as this is what the device send when power is turned on...
                     int received = _tcpClient.Client.Receive(bytes); // Blocking, but must wait until all is ready
                     // Only the bytes of this read are decoded.
-                    string str3 = Encoding.ASCII.GetString(bytes, 0, received);
+                    string reply = Encoding.ASCII.GetString(bytes, 0, received);
 
-                    if (str3.Contains("Internet Power Switch"))
+                    if (reply.Contains("Internet Power Switch"))
                     {
-                        string[] strArr = str3.Split('\n');
+                        string[] lines = reply.Split('\n');
                         for (int j = 0; j < 4; j++)
                         {
                             // Assumes the status table starts on line 7 of the banner, with one
                             // line per outlet and the state in the fourth '|' column. Any other
                             // layout throws.
-                            string status = strArr[6 + j].Split('|')[3].Trim();
+                            string status = lines[6 + j].Split('|')[3].Trim();
                             IpsPlugName plugName = (IpsPlugName) j;
 
                             // Any text other than "OFF" counts as on.

@@ -19,8 +19,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Powers
 
         public bool On()
         {
-            bool retVal = Send(CMD_POWER_ON);
-            return retVal;
+            return Send(CMD_POWER_ON);
         }
 
         /// <summary>
@@ -63,8 +62,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Powers
         /// <returns>true if the command was sent</returns>
         public bool Off()
         {
-            bool retVal = Send(CMD_POWER_OFF);
-            return retVal;
+            return Send(CMD_POWER_OFF);
         }
     }
 }
