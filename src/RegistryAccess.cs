@@ -44,17 +44,17 @@ namespace Lornevia.CommonAndInterfaces.Utility
             
             // Configuration entries are read from the machine hive and State entries from the
             // current user hive, so the two types never share a value.
-            RegistryKey rkk = type == RegistryType.Configuration ? Registry.LocalMachine : Registry.CurrentUser;
+            RegistryKey hive = type == RegistryType.Configuration ? Registry.LocalMachine : Registry.CurrentUser;
             // Opened read-only; a missing path yields null rather than an exception and falls
             // through to the default.
-            RegistryKey strPath = rkk.OpenSubKey(regPath, false);
+            RegistryKey subKey = hive.OpenSubKey(regPath, false);
 
-            if (strPath != null)
+            if (subKey != null)
             {
                 // The cast throws InvalidCastException if the stored value is not a string, for
                 // example a DWORD.
-                using (strPath)
-                    returnValue = (string)strPath.GetValue(key);
+                using (subKey)
+                    returnValue = (string)subKey.GetValue(key);
             }
             // A missing path and a missing value are treated alike and both return the default.
             if (returnValue == null)
@@ -77,16 +77,16 @@ namespace Lornevia.CommonAndInterfaces.Utility
         {
             // Must use the same hive mapping as the getter, or a written value would not be read
             // back.
-            RegistryKey rkk = type == RegistryType.Configuration ? Registry.LocalMachine : Registry.CurrentUser;
+            RegistryKey hive = type == RegistryType.Configuration ? Registry.LocalMachine : Registry.CurrentUser;
 
             // CreateSubKey opens the path with write access, creating any missing levels, so
             // writing to the machine hive needs rights to it.
-            RegistryKey strPath = rkk.CreateSubKey(regPath);
+            RegistryKey subKey = hive.CreateSubKey(regPath);
 
-            if (strPath != null)
+            if (subKey != null)
             {
-                using (strPath)
-                    strPath.SetValue(key, stringValue);
+                using (subKey)
+                    subKey.SetValue(key, stringValue);
             }
             
             return;
