@@ -1153,10 +1153,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
 
       #region IHierarchicalParameterStg2
 
-      bool IHierarchicalParameterStg2.AppendStorage(string subStgArg)
+      bool IHierarchicalParameterStg2.AppendStorage(string subStg)
       {
-         string subStg = subStgArg;
-
          if (attachedWriteOnlyStorageCopy != null)
          {
             // need to mirror the read operation to the write only storage copy
@@ -1357,7 +1355,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
                                 );
       }
 
-      bool IHierarchicalParameterStg3.DeleteSubStorage(string storageNameArg)
+      bool IHierarchicalParameterStg3.DeleteSubStorage(string storageName)
       {
          // deletes the substorage from the current storage
          if (currentNode == null)
@@ -1374,13 +1372,10 @@ namespace Lornevia.CommonAndInterfaces.Utility
             }
 
             // now call delete on this ws storage as well
-            ((IHierarchicalParameterStg3)attachedWriteOnlyStorageCopy).DeleteSubStorage(storageNameArg);
+            ((IHierarchicalParameterStg3)attachedWriteOnlyStorageCopy).DeleteSubStorage(storageName);
          }
 
-         string origKeyName = storageNameArg;
-         string subStgName = storageNameArg;
-
-         subStgName = Normal2EscapeChars(subStgName);
+         string subStgName = Normal2EscapeChars(storageName);
 
          if (subStgName == "*")
          {
@@ -1425,7 +1420,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
             else
             {
                // then we check if this key is a legacy storage
-               XmlNode legacyStorageWithExactName = GetKeyByName(origKeyName);
+               XmlNode legacyStorageWithExactName = GetKeyByName(storageName);
                if (legacyStorageWithExactName != null)
                {
                   currentNode.RemoveChild(legacyStorageWithExactName);
@@ -1469,9 +1464,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
 
       #region IStructuredParameterStorageDN
 
-      int IStructuredParameterStorageDN.EnterKey_r(string strKeyArg)
+      int IStructuredParameterStorageDN.EnterKey_r(string strKey)
       {
-         string strKey = strKeyArg;
          // need to handle "illegal" XML characters in name
          if (string.IsNullOrEmpty(strKey))
          {
@@ -1566,9 +1560,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          return ResultOK;
       }
 
-      int IStructuredParameterStorageDN.OpenKey_r(string strKeyArg, out object ppIUnkStructuredParameterStorage)
+      int IStructuredParameterStorageDN.OpenKey_r(string strKey, out object ppIUnkStructuredParameterStorage)
       {
-         string strKey = strKeyArg;
          if (string.IsNullOrEmpty(strKey))
          {
             ppIUnkStructuredParameterStorage = null;
@@ -1726,10 +1719,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          return ResultError;
       }
 
-      int IStructuredParameterStorageDN.GetFloatValue_r(string strValueNameArg, out float pfValue)
+      int IStructuredParameterStorageDN.GetFloatValue_r(string strValueName, out float pfValue)
       {
-         string strValueName = strValueNameArg;
-
          strValueName = Normal2EscapeChars(strValueName);
 
          return GetValueFromStr<float>(strValueName, out pfValue, 0.0f,
@@ -1742,10 +1733,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
                                );
       }
 
-      int IStructuredParameterStorageDN.GetDoubleValue_r(string strValueNameArg, out double pfValue)
+      int IStructuredParameterStorageDN.GetDoubleValue_r(string strValueName, out double pfValue)
       {
-         string strValueName = strValueNameArg;
-
          strValueName = Normal2EscapeChars(strValueName);
 
          return GetValueFromStr<double>(strValueName, out pfValue, 0.0,
@@ -1758,10 +1747,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
                                );
       }
 
-      int IStructuredParameterStorageDN.GetLongLongValue_r(string strValueNameArg, out UInt64 pllValue)
+      int IStructuredParameterStorageDN.GetLongLongValue_r(string strValueName, out UInt64 pllValue)
       {
-         string strValueName = strValueNameArg;
-
          strValueName = Normal2EscapeChars(strValueName);
 
          return GetValueFromStr<UInt64>(strValueName, out pllValue, 0,
@@ -1774,10 +1761,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
                                );
       }
 
-      int IStructuredParameterStorageDN.GetLongValue_r(string strValueNameArg, out int dwValue)
+      int IStructuredParameterStorageDN.GetLongValue_r(string strValueName, out int dwValue)
       {
-         string strValueName = strValueNameArg;
-
          strValueName = Normal2EscapeChars(strValueName);
 
          return GetValueFromStr<int>(strValueName, out dwValue, 0,
@@ -1790,10 +1775,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
                                );
       }
 
-      int IStructuredParameterStorageDN.GetStrValue_r(string strValueNameArg, out string strValue)
+      int IStructuredParameterStorageDN.GetStrValue_r(string strValueName, out string strValue)
       {
-         string strValueName = strValueNameArg;
-
          strValueName = Normal2EscapeChars(strValueName);
          XmlNode attr = currentNode.Attributes.GetNamedItem(strValueName);
          if (attr != null)
@@ -1827,10 +1810,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          return ResultError;
       }
 
-      private string GetStringValue(XmlNode curNode, string valueNameArg)
+      private string GetStringValue(XmlNode curNode, string strValueName)
       {
-         string strValueName = valueNameArg;
-
          strValueName = Normal2EscapeChars(strValueName);
 
          XmlNode attr = curNode.Attributes.GetNamedItem(strValueName);
@@ -1911,10 +1892,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          return ResultError;
       }
 
-      int IStructuredParameterStorageDN.SetDoubleValue_r(string strValueNameArg, double fValue)
+      int IStructuredParameterStorageDN.SetDoubleValue_r(string strValueName, double fValue)
       {
-         string strValueName = strValueNameArg;
-
          strValueName = Normal2EscapeChars(strValueName);
 
          int iRetval = SetValueFromString(strValueName, fValue.ToString(CultureInfo.InvariantCulture));
@@ -1923,10 +1902,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          return iRetval;
       }
 
-      int IStructuredParameterStorageDN.SetFloatValue_r(string strValueNameArg, float fValue)
+      int IStructuredParameterStorageDN.SetFloatValue_r(string strValueName, float fValue)
       {
-         string strValueName = strValueNameArg;
-
          strValueName = Normal2EscapeChars(strValueName);
 
          int iRetval = SetValueFromString(strValueName, fValue.ToString(CultureInfo.InvariantCulture));
@@ -1935,10 +1912,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          return iRetval;
       }
 
-      int IStructuredParameterStorageDN.SetLongLongValue_r(string strValueNameArg, UInt64 llValue)
+      int IStructuredParameterStorageDN.SetLongLongValue_r(string strValueName, UInt64 llValue)
       {
-         string strValueName = strValueNameArg;
-
          strValueName = Normal2EscapeChars(strValueName);
 
          int iRetval = SetValueFromString(strValueName, llValue.ToString(CultureInfo.InvariantCulture));
@@ -1947,10 +1922,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          return iRetval;
       }
 
-      int IStructuredParameterStorageDN.SetLongValue_r(string strValueNameArg, int dwValue)
+      int IStructuredParameterStorageDN.SetLongValue_r(string strValueName, int dwValue)
       {
-         string strValueName = strValueNameArg;
-
          strValueName = Normal2EscapeChars(strValueName);
 
          int iRetval = SetValueFromString(strValueName, dwValue.ToString(CultureInfo.InvariantCulture));
@@ -1959,10 +1932,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          return iRetval;
       }
 
-      int IStructuredParameterStorageDN.SetStrValue_r(string strValueNameArg, string strValue)
+      int IStructuredParameterStorageDN.SetStrValue_r(string strValueName, string strValue)
       {
-         string strValueName = strValueNameArg;
-
          // xml data are difficult to store as attributes in some cases (especially in rtdl).
          // support the ability to access xml strings as if they were ordinary values
          if (!string.IsNullOrEmpty(strValue) && strValue[0] == '<')
@@ -1978,10 +1949,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
          return iRetval;
       }
 
-      int IStructuredParameterStorageDN.SetVariantValue_r(string strValueNameArg, object vValue)
+      int IStructuredParameterStorageDN.SetVariantValue_r(string strValueName, object vValue)
       {
-         string strValueName = strValueNameArg;
-
          if (vValue is string)
          {
             return ((IStructuredParameterStorageDN)this).SetStrValue_r(strValueName, (string)vValue);
@@ -1999,10 +1968,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
 
       #region IStructuredParameterStorageXML
 
-      int IStructuredParameterStorageXML.GetCDataStrValue(string strValueNameArg, out string strValue)
+      int IStructuredParameterStorageXML.GetCDataStrValue(string strValueName, out string strValue)
       {
-        string strValueName = strValueNameArg;
-
         strValue = string.Empty;
         if (string.IsNullOrEmpty(strValueName))
         {
@@ -2035,10 +2002,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
         return ResultOK;
       }
 
-      int IStructuredParameterStorageXML.SetCDataStrValue(string strValueNameArg, string strValue)
+      int IStructuredParameterStorageXML.SetCDataStrValue(string strValueName, string strValue)
       {
-         string strValueName = strValueNameArg;
-
          if (string.IsNullOrEmpty(strValueName))
          {
             return ResultError;
@@ -2162,14 +2127,13 @@ namespace Lornevia.CommonAndInterfaces.Utility
          ((IHierarchicalParameterStg3)this).DeleteSubStorage(bstrKeyName);
       }
 
-      void IElementRemover.DeleteValue(string bstrValueNameArg)
+      void IElementRemover.DeleteValue(string bstrValueName)
       {
          if (currentNode == null)
          {
             return;
          }
 
-         string bstrValueName = bstrValueNameArg;
          // need to handle "illegal" XML characters in name
          bstrValueName = Normal2EscapeChars(bstrValueName);
 
@@ -2801,9 +2765,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
             {'\'', "__apos--"},
          };
 
-      private string Escape2NormalChars(string sourceArg)
+      private string Escape2NormalChars(string source)
       {
-         string source = sourceArg;
          foreach (KeyValuePair<char, string> pair in illegalCharachterReplacementMap)
          {
             if (source.Contains(pair.Value))
