@@ -194,8 +194,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
             // but some skipping might occurr, e.g. of the variable "parameter". The "name"
             // attribute must then be used for identification
 
-            XmlNode lastNode = currentNode;
-            for (XmlNode node = lastNode; node != null; node = node.ParentNode)
+            for (XmlNode node = currentNode; node != null; node = node.ParentNode)
             {
                if (!string.IsNullOrEmpty(node.Name))
                {
@@ -498,8 +497,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
       {
          try
          {
-            int val2 = (val ? 1 : 0);
-            RAWSTG.SetLongValue_r(name, val2);
+            RAWSTG.SetLongValue_r(name, val ? 1 : 0);
          }
          catch (Exception ex)
          {
@@ -578,7 +576,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
       {
          try
          {
-            return RAWSTG.EnterKey_r(name) == 0;
+            return RAWSTG.EnterKey_r(name) == ResultOK;
          }
          catch (Exception ex)
          {
@@ -593,7 +591,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
       {
          try
          {
-            return RAWSTG.LeaveKey_r() == 0;
+            return RAWSTG.LeaveKey_r() == ResultOK;
          }
          catch (Exception ex)
          {
@@ -671,10 +669,10 @@ namespace Lornevia.CommonAndInterfaces.Utility
          try
          {
             string result;
-            ushort tmp;
-            if (RAWSTG.GetFirstValue_r(out result, out tmp) == ResultOK)
+            ushort valueType;
+            if (RAWSTG.GetFirstValue_r(out result, out valueType) == ResultOK)
             {
-               type = (VarEnum)tmp;
+               type = (VarEnum)valueType;
                return result;
             }
             return string.Empty;
@@ -695,10 +693,10 @@ namespace Lornevia.CommonAndInterfaces.Utility
          try
          {
             string result;
-            ushort tmp;
-            if (RAWSTG.GetNextValue_r(out result, out tmp) == ResultOK)
+            ushort valueType;
+            if (RAWSTG.GetNextValue_r(out result, out valueType) == ResultOK)
             {
-               type = (VarEnum)tmp;
+               type = (VarEnum)valueType;
                return result;
             }
             return string.Empty;
@@ -1103,8 +1101,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
       {
          get
          {
-            string defValue = "";
-            return ((IHierarchicalParameterStg)this).GetValue(valueName, defValue);
+            return ((IHierarchicalParameterStg)this).GetValue(valueName, string.Empty);
          }
          set
          {
@@ -1207,7 +1204,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
             List<MergeRule> allMergeRules = manager.GetMergeRulesByNode(StoragePath);
             if (allMergeRules != null && allMergeRules.Count > 0)
             {
-               mr = allMergeRules.SingleOrDefault(mr2 => mr2.ChildNodeName == name);
+               mr = allMergeRules.SingleOrDefault(rule => rule.ChildNodeName == name);
             }
 
             // the first time around, make shure that the target storage is navigated down to
@@ -1574,16 +1571,14 @@ namespace Lornevia.CommonAndInterfaces.Utility
          // check for a key cache hit among the current node's children, using the original key string
          if (currentChildEnumNode != null && currentChildEnumNode.ParentNode == currentNode && currentChildEnumNode.Name == strKey)
          {
-            XmlStructuredStorage xmlStg = new XmlStructuredStorage(currentChildEnumNode, this);
-            ppIUnkStructuredParameterStorage = xmlStg;
+            ppIUnkStructuredParameterStorage = new XmlStructuredStorage(currentChildEnumNode, this);
             return ResultOK;
          }
 
          XmlNode n = currentNode.SelectSingleNode(strKey);
          if (n != null)
          {
-            XmlStructuredStorage xmlStg = new XmlStructuredStorage(n, this);
-            ppIUnkStructuredParameterStorage = xmlStg;
+            ppIUnkStructuredParameterStorage = new XmlStructuredStorage(n, this);
             return ResultOK;
          }
 
@@ -1594,8 +1589,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
             XmlNode keyByName = GetKeyByName(origStrKey);
             if (keyByName != null)
             {
-               XmlStructuredStorage xmlStg = new XmlStructuredStorage(keyByName, this);
-               ppIUnkStructuredParameterStorage = xmlStg;
+               ppIUnkStructuredParameterStorage = new XmlStructuredStorage(keyByName, this);
                return ResultOK;
             }
          }
@@ -1605,8 +1599,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
          n = CreateKey(strKey);
          if (n != null)
          {
-            XmlStructuredStorage xmlStg = new XmlStructuredStorage(n, this);
-            ppIUnkStructuredParameterStorage = xmlStg;
+            ppIUnkStructuredParameterStorage = new XmlStructuredStorage(n, this);
             return ResultOK;
          }
 
@@ -2531,14 +2524,14 @@ namespace Lornevia.CommonAndInterfaces.Utility
       {
          if (autoSaveChanges != 0)
          {
-            string str;
+            string errorDescription;
             if (useWriteOnlyCopy)
             {
-               ((Interop.StructuredParameterStorage.IXmlStorageControl)attachedWriteOnlyStorageCopy).SaveNow(out str);
+               ((Interop.StructuredParameterStorage.IXmlStorageControl)attachedWriteOnlyStorageCopy).SaveNow(out errorDescription);
             }
             else
             {
-               ((Interop.StructuredParameterStorage.IXmlStorageControl)this).SaveNow(out str);
+               ((Interop.StructuredParameterStorage.IXmlStorageControl)this).SaveNow(out errorDescription);
             }
             contentChanged = false;
          }
@@ -2710,9 +2703,9 @@ namespace Lornevia.CommonAndInterfaces.Utility
       {
          for (XmlNode node = GetNextKeyNode(parent.CurrentNode.FirstChild); node != null; node = GetNextKeyNode(node.NextSibling))
          {
-            string IdNodeId = GetStringValue(node, idField);
+            string nodeId = GetStringValue(node, idField);
             
-            if (IdNodeId == sourceId)
+            if (nodeId == sourceId)
             {
                return new XmlStructuredStorage(node, this);
             }
@@ -2726,8 +2719,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
       {
          for (XmlNode node = GetNextKeyNode(CurrentNode.FirstChild); node != null; node = GetNextKeyNode(node.NextSibling))
          {
-            string IdNodeId = GetStringValue(node, idField);
-            if (IdNodeId == sourceId)
+            string nodeId = GetStringValue(node, idField);
+            if (nodeId == sourceId)
             {
                currentNode = node;
                return true;
