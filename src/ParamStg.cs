@@ -404,11 +404,11 @@ namespace Lornevia.CommonAndInterfaces.Utility
     {
       try
       {
-        string obj;
+        string key;
 
-        if (_stg.GetFirstKey_r(out obj) == ResultOK)
+        if (_stg.GetFirstKey_r(out key) == ResultOK)
         {
-          return obj;
+          return key;
         }
         else
         {
@@ -426,11 +426,11 @@ namespace Lornevia.CommonAndInterfaces.Utility
     {
       try
       {
-        string obj;
+        string key;
 
-        if (_stg.GetNextKey_r(out obj) == ResultOK)
+        if (_stg.GetNextKey_r(out key) == ResultOK)
         {
-          return obj;
+          return key;
         }
         else
         {
@@ -644,9 +644,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
     /// </summary>
     IHierarchicalParameterStg IHierarchicalParameterStg.Clone(string subStg)
     {
-      object obj = OpenKey(subStg);
-      return new ParamStg(obj);
-      
+      return new ParamStg(OpenKey(subStg));
     }
 
     /// <summary>
@@ -759,9 +757,8 @@ namespace Lornevia.CommonAndInterfaces.Utility
     {
       get
       {
-        string dummy = "";
         // A missing value reads as "". The setter ignores the bool returned by SetValue.
-        return ((IHierarchicalParameterStg)this).GetValue(valueName, dummy);
+        return ((IHierarchicalParameterStg)this).GetValue(valueName, "");
       }
       set 
       {
