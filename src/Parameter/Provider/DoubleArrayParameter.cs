@@ -91,7 +91,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 MsgLog.LogDebugMessage("Unexpected data type " + this.name);
             // For an unexpected type the value is left unchanged and the current array is
             // returned.
-            return (double[])parameterValue;
+            return parameterValue;
         }
 
         /// <summary>
@@ -150,14 +150,14 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 // A text such as "1.5,2,3" gives three elements; an empty string gives one empty
                 // element, which fails to parse.
                 string[] split = ((string)val).Split(new char[] { ',' });
-                double[] floatarray = new double[split.Length];
+                double[] doubleArray = new double[split.Length];
                 foreach (string str in split)
                 {
                     try
                     {
                         // Invariant culture keeps '.' as the decimal separator whatever the
                         // machine locale is, since ',' already separates elements.
-                        floatarray[i++] = double.Parse(str, CultureInfo.InvariantCulture);
+                        doubleArray[i++] = double.Parse(str, CultureInfo.InvariantCulture);
                     }
                     catch (System.FormatException e)
                     {
@@ -177,7 +177,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 }
                 // The array is applied only after every element has parsed, so a bad element never
                 // leaves a half-updated value.
-                Set(floatarray);
+                Set(doubleArray);
             }
             else
             {

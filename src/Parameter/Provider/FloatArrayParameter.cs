@@ -91,7 +91,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 MsgLog.LogDebugMessage("Unexpected data type, " + this.name);
             // For an unexpected type the value is left unchanged and the current array is
             // returned.
-            return (float[])parameterValue;
+            return parameterValue;
         }
 
         /// <summary>

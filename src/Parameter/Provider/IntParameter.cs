@@ -156,7 +156,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         // To perform a copyfrom operation on argument wrapped in a EventArg<object>
         protected override void CopyTo(out object val)
         {
-            val = (object)parameterValue;
+            val = parameterValue;
         }
 
         /// <summary>
@@ -237,14 +237,14 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 return false;
             }
 
-            IntParameter i = (IntParameter)obj;
-            if (!this.parameterValue.Equals(i.parameterValue))
+            IntParameter p = (IntParameter)obj;
+            if (!this.parameterValue.Equals(p.parameterValue))
                 return false;
             // name is compared through its own Equals, so this instance's name must not be null
             // here.
-            if (!this.name.Equals(i.name))
+            if (!this.name.Equals(p.name))
                 return false;
-            if (!this.parameterType.Equals(i.parameterType))
+            if (!this.parameterType.Equals(p.parameterType))
                 return false;
             return true;        
         }

@@ -362,16 +362,16 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             }
             else if (val.GetType() == typeof(string))
             {
-                var intArray = Parse((string)val, out result, out additionalInfo);
+                var newValue = Parse((string)val, out result, out additionalInfo);
 
                 // Parse has already set result and additionalInfo, so they are passed back
                 // unchanged and the value is left as it was.
-                if (intArray == null)  // Something has gone wrong. Return values has beene aet by the parser method
+                if (newValue == null)  // Something has gone wrong. Return values has beene aet by the parser method
                 {
                     return;
                 }
 
-                Set(intArray);
+                Set(newValue);
             }
             else
             {

@@ -20,7 +20,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         public LongLongParameter()
             : base()
         {
-            parameterValue = ((ulong)0);
+            parameterValue = 0;
 
             parameterType = VarEnum.VT_I8;
         }
@@ -30,7 +30,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             doInit(name, description);
 
             // Full ulong range with default 0, so any initial value is accepted.
-            valInit(((ulong)0), ((ulong)ulong.MaxValue), ((ulong)0));
+            valInit(0, ulong.MaxValue, 0);
 
             Set(initialValue);
 

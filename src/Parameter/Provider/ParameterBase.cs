@@ -251,8 +251,8 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 return;
 
             // Removes from the end so the remaining indexes stay valid.
-            for (int key = subscribers.Count - 1; key >= 0; key--)
-                subscribers.RemoveAt(key);
+            for (int i = subscribers.Count - 1; i >= 0; i--)
+                subscribers.RemoveAt(i);
 
 
         }
@@ -355,15 +355,15 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 subscribers = new SortedList();
             }
 
-            IParameterSubscriber2 i = pIUnkCallback as IParameterSubscriber2;
+            IParameterSubscriber2 subscriber = pIUnkCallback as IParameterSubscriber2;
 
-            if (i == null)
+            if (subscriber == null)
             {
                 throw new COMException("IParameterSubscriber2 interface not found");
             }
 
             // Subscribing again with the same cookie replaces the earlier callback.
-            subscribers[lCookie] = i;
+            subscribers[lCookie] = subscriber;
 
         }
 
@@ -495,16 +495,16 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 subscribers = new SortedList();
             }
 
-            IParameterSubscriber2 i = notificationCallback as IParameterSubscriber2;
+            IParameterSubscriber2 subscriber = notificationCallback as IParameterSubscriber2;
 
-            if (i == null)
+            if (subscriber == null)
             {
                 result = (int)ParameterServiceError.VALIDATION_FAILED;
                 additionalInfo = "IParameterSubscriber2 interfac must be implemented";
                 return;
             }
 
-            subscribers[cookie] = i;
+            subscribers[cookie] = subscriber;
 
         }
 

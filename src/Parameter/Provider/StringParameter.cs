@@ -171,12 +171,12 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
                 return false;
             if (GetType() != obj.GetType())
                 return false;
-            StringParameter p2 = (StringParameter)obj;
-            if (String.Equals(this.parameterValue, p2.parameterValue) == false)
+            StringParameter p = (StringParameter)obj;
+            if (String.Equals(this.parameterValue, p.parameterValue) == false)
                 return false;
-            if (this.name.Equals(p2.name) == false)
+            if (this.name.Equals(p.name) == false)
                 return false;
-            if (this.parameterType.Equals(p2.parameterType) == false)
+            if (this.parameterType.Equals(p.parameterType) == false)
                 return false;
             return true;
         }
