@@ -366,7 +366,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                         object additionalInfo = null;
                         // The publisher is addressed by the bare path, without the data source
                         // prefix.
-                        parameterPublisher.SubscribeEx1(path, (IParameterSubscriber2)this, ref subscribeCookie, ref additionalInfo);
+                        parameterPublisher.SubscribeEx1(path, this, ref subscribeCookie, ref additionalInfo);
                     }
                 }
             }
@@ -412,7 +412,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.User
                     else if (parameterPublisher != null)
                     {
                         object additionalInfo = null;
-                        parameterPublisher.SubscribeEx1(path, (IParameterSubscriber2)this, ref subscribeCookie, ref additionalInfo);
+                        parameterPublisher.SubscribeEx1(path, this, ref subscribeCookie, ref additionalInfo);
                     }
                 }
             }
