@@ -309,7 +309,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
                 // that point, e.g. points at 1000 and 3000 ms with a stop at 4000 ms store "0.25
                 // 0.75 ".
                 for (int i = 0; i < actualTimes.Count; i++)
-                    val += ((double)actualTimes[i] / elapsedMilliSec).ToString("0.####", NumberFormatInfo.InvariantInfo) + " ";
+                    val += (actualTimes[i] / elapsedMilliSec).ToString("0.####", NumberFormatInfo.InvariantInfo) + " ";
 
                 SetRegistryString(REGVALUE_PB_PERCENTS, val);
 
@@ -318,7 +318,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
                     // One over the tick count, so the next run fills the bar in as many ticks as
                     // this one took. For example, 200 ticks (about 10 s) store ".005000", because
                     // "#" drops the leading zero.
-                    incrementPerTimerInterval = 1d / (double)actualTicks;
+                    incrementPerTimerInterval = 1d / actualTicks;
                     SetRegistryString(REGVALUE_PB_MILISECOND_INCREMENT, incrementPerTimerInterval.ToString("#.000000", NumberFormatInfo.InvariantInfo));
                 }
             }
@@ -346,7 +346,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
                 // target becomes the full bar once stored fractions run out.
                 if ((previousCompletionFraction != null) && (index < previousCompletionFraction.Count))
                 {
-                    completionFraction = (double)(previousCompletionFraction[index++]);
+                    completionFraction = previousCompletionFraction[index++];
                 }
                 else
                     completionFraction = index > 0 ? 1 : 0;
@@ -429,12 +429,12 @@ namespace Lornevia.CommonAndInterfaces.Utility
                 // Do a default paint process + force paint
                 if (progress.Width > 0)
                 {
-                    using (LinearGradientBrush brush3 = new LinearGradientBrush(
+                    using (LinearGradientBrush brush = new LinearGradientBrush(
                         progress,
                         Color.FromArgb(58, 96, 151),
                         Color.FromArgb(181, 237, 254),
                         LinearGradientMode.Horizontal))
-                        e.Graphics.FillRectangle(brush3, progress);
+                        e.Graphics.FillRectangle(brush, progress);
                 }
             }
 

@@ -616,7 +616,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
       string statusText = _status;
 
       // Known step keys map to localized texts; any other status is shown as given.
-      switch (_status as string)
+      switch (_status)
       {
         case "ApplicationStarted":
           statusText = Properties.Resources.ApplicationStarted;

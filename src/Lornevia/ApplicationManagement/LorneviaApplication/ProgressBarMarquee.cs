@@ -33,9 +33,9 @@ namespace Lornevia.ApplicationManagement.LorneviaApplication
         {
             // The block is a sixth of the client width, at least 10. For example, 300 px gives 50,
             // and the whole group then spans 150 px.
-            blockRectangle.Width = (float)Math.Max(10f, ClientRectangle.Width / 6);
+            blockRectangle.Width = Math.Max(10f, ClientRectangle.Width / 6);
             // Leaves a 2 px margin, but is never below 2.
-            blockRectangle.Height = (float)Math.Max(2f, ClientRectangle.Height - 2);
+            blockRectangle.Height = Math.Max(2f, ClientRectangle.Height - 2);
             base.OnClientSizeChanged(e);
         }
 
@@ -63,27 +63,27 @@ namespace Lornevia.ApplicationManagement.LorneviaApplication
             middleRectangle.X = leftRectangle.X + leftRectangle.Width;
             rightRectangle.X = middleRectangle.X + middleRectangle.Width;
 
-            LinearGradientBrush blackBrush = new LinearGradientBrush(leftRectangle, Color.FromArgb(0, 0, 0), Color.FromArgb(150, 150, 150), LinearGradientMode.Horizontal);
-            LinearGradientBrush blackBrush2 = new LinearGradientBrush(middleRectangle, Color.FromArgb(150, 150, 150), Color.FromArgb(150, 150, 150), LinearGradientMode.Horizontal);
-            LinearGradientBrush blackBrush3 = new LinearGradientBrush(rightRectangle, Color.FromArgb(150, 150, 150), Color.FromArgb(0, 0, 0), LinearGradientMode.Horizontal);
+            LinearGradientBrush leftBrush = new LinearGradientBrush(leftRectangle, Color.FromArgb(0, 0, 0), Color.FromArgb(150, 150, 150), LinearGradientMode.Horizontal);
+            LinearGradientBrush middleBrush = new LinearGradientBrush(middleRectangle, Color.FromArgb(150, 150, 150), Color.FromArgb(150, 150, 150), LinearGradientMode.Horizontal);
+            LinearGradientBrush rightBrush = new LinearGradientBrush(rightRectangle, Color.FromArgb(150, 150, 150), Color.FromArgb(0, 0, 0), LinearGradientMode.Horizontal);
 
             // Mirrors the gradient outside each brush rectangle instead of repeating it with a
             // hard edge.
-            blackBrush.WrapMode = WrapMode.TileFlipX;
-            blackBrush2.WrapMode = WrapMode.TileFlipX;
-            blackBrush3.WrapMode = WrapMode.TileFlipX;
+            leftBrush.WrapMode = WrapMode.TileFlipX;
+            middleBrush.WrapMode = WrapMode.TileFlipX;
+            rightBrush.WrapMode = WrapMode.TileFlipX;
 
             // Fill entire background
             using (SolidBrush background = new SolidBrush(Color.FromArgb(0, 0, 0)))
                 e.Graphics.FillRectangle(background, this.ClientRectangle);
 
             // First fill side blocks
-            e.Graphics.FillRectangle(blackBrush, leftRectangle);
-            e.Graphics.FillRectangle(blackBrush2, middleRectangle);
-            e.Graphics.FillRectangle(blackBrush3, rightRectangle);
-            blackBrush.Dispose();
-            blackBrush2.Dispose();
-            blackBrush3.Dispose();
+            e.Graphics.FillRectangle(leftBrush, leftRectangle);
+            e.Graphics.FillRectangle(middleBrush, middleRectangle);
+            e.Graphics.FillRectangle(rightBrush, rightRectangle);
+            leftBrush.Dispose();
+            middleBrush.Dispose();
+            rightBrush.Dispose();
 
             // Update position
             if (blockRectangle.X > this.ClientRectangle.Width)
