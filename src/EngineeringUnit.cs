@@ -396,10 +396,10 @@ namespace Lornevia.CommonAndInterfaces.Utility
       // publisher subscription is made.
       if (DataChanged != null && !_ppSubscribed && _unit!=null)
       {
-       var pP = _unit.UnitCom as Interop.Parameter.IParameterPublisher;
-        if (pP != null)
+        var publisher = _unit.UnitCom as Interop.Parameter.IParameterPublisher;
+        if (publisher != null)
         {
-          pP.Subscribe(_unitType, this);
+          publisher.Subscribe(_unitType, this);
           _ppSubscribed = true;
         }
       }
@@ -412,10 +412,10 @@ namespace Lornevia.CommonAndInterfaces.Utility
       // keeps one publisher subscription for any number of local clients.
       if (DataChanged == null && _ppSubscribed && _unit != null)
       {
-        var pP = _unit.UnitCom as Interop.Parameter.IParameterPublisher;
-        if (pP != null)
+        var publisher = _unit.UnitCom as Interop.Parameter.IParameterPublisher;
+        if (publisher != null)
         {
-          pP.CloseSubscription(_unitType, this);
+          publisher.CloseSubscription(_unitType, this);
           _ppSubscribed = false;
         }
       }

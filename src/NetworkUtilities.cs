@@ -51,21 +51,21 @@ namespace Lornevia.CommonAndInterfaces.Utility
         {
             // Uses WMI; the query can throw ManagementException if the WMI service is not
             // available.
-            var networkAdapeterConfiguration = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            var allNetworkAdapeterConfigurations = networkAdapeterConfiguration.GetInstances();
+            var networkAdapterConfiguration = new ManagementClass("Win32_NetworkAdapterConfiguration");
+            var allNetworkAdapterConfigurations = networkAdapterConfiguration.GetInstances();
 
             //http://msdn.microsoft.com/en-us/library/aa392025(v=VS.85).aspx
 
             var ipByMac = (
-                from managementObject in allNetworkAdapeterConfigurations.Cast<ManagementObject>()
+                from managementObject in allNetworkAdapterConfigurations.Cast<ManagementObject>()
                 where (bool)managementObject["ipEnabled"]
                 select (string[])managementObject["IPAddress"]);
 
             // IPAddress is null on adapters with no address, so they are passed over;
             // FirstOrDefault gives null when no adapter matches.
             var result = ipByMac.FirstOrDefault(ipaddresses => ipaddresses != null && ipaddresses.Length > 0);
-            allNetworkAdapeterConfigurations.Dispose();
-            networkAdapeterConfiguration.Dispose();
+            allNetworkAdapterConfigurations.Dispose();
+            networkAdapterConfiguration.Dispose();
 
             return result;
 

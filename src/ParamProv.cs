@@ -85,8 +85,7 @@ namespace Lornevia.CommonAndInterfaces.Utility{
 
     public object GetParameter(string name) {
       try {
-        object o = provider.GetParameter(name);
-        return o;
+        return provider.GetParameter(name);
       }
       catch (Exception) {
         return null;

@@ -125,8 +125,7 @@ namespace Lornevia.CommonAndInterfaces.Utility
         public static T LocateService<T>(object obj)
         {
             object retVal = null;
-            Type t = typeof(T);
-            Guid serviceType = t.GUID;
+            Guid serviceType = typeof(T).GUID;
             Interop.ComponentManagement.IComponentIntegrator integrator =
                 obj as Interop.ComponentManagement.IComponentIntegrator;
             if (integrator != null)

@@ -161,17 +161,14 @@ namespace Lornevia.CommonAndInterfaces.Utility.GeographicalHelpers
         {
             // The seconds within the degree are scaled to minutes and then truncated, so the result stays
             // in the range 0 to 59.
-            double minutes = (value % 3600) / 60.0;
-
-            return (int)minutes;
+            return (int)((value % 3600) / 60.0);
         }
 
         private static double GetSeconds(double value)
         {
             // Only the seconds within the minute remain, so the seconds are below 60, already rounded
             // by the caller to the four decimals the formats show.
-            double seconds = value % 60;
-            return seconds;
+            return value % 60;
         }
 
         /// <summary>
@@ -223,7 +220,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.GeographicalHelpers
 
                     // The recursion covers non-matching children too, so matches nested inside
                     // other element types are found.
-                    foreach (T childOfChild in FindInVisualChildren<T>((DependencyObject)child))
+                    foreach (T childOfChild in FindInVisualChildren<T>(child))
                     {
                         yield return childOfChild;
                     }
