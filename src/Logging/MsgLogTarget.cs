@@ -30,14 +30,7 @@ namespace Lornevia.CommonAndInterfaces.Utility.Logging
 		/// <param name="logEvent">Logging event to be written out.</param>
 		protected override void Write(LogEventInfo logEvent) 
 		{
-			string message;
-			LogLevel logLevel;
-
-
-			message = logEvent.FormattedMessage;
-			logLevel = logEvent.Level;
-
-			SendMessage(message, logLevel);
+			SendMessage(logEvent.FormattedMessage, logEvent.Level);
 		}
 
 		private void SendMessage(String message, LogLevel level)

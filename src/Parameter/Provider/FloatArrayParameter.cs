@@ -211,18 +211,13 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
 
         public override int GetHashCode()
         {
-            int hashCode;
-            hashCode = StructuralComparisons.StructuralEqualityComparer.GetHashCode(this.parameterValue);
-
-            return hashCode;
+            return StructuralComparisons.StructuralEqualityComparer.GetHashCode(this.parameterValue);
         }
 
         public override string ToString()
         {
             // The elements as CopyFrom parses them: invariant culture, separated by commas.
-            String outString = this.parameterValue == null ? "" : String.Join(",", Array.ConvertAll(this.parameterValue, v => v.ToString(CultureInfo.InvariantCulture)));
-
-            return outString;
+            return this.parameterValue == null ? "" : String.Join(",", Array.ConvertAll(this.parameterValue, v => v.ToString(CultureInfo.InvariantCulture)));
         }
         #region Implementation of IEnumerable
         public IEnumerator GetEnumerator()
